@@ -164,8 +164,8 @@ namespace CubeInterface
         private bool WaitForMessageComplete(int timeout)
         {
             bool res = false;
-            m_AutoResetWait = timeout;
             res = _autoResetEvent.WaitOne(timeout);
+            m_AutoResetWait = 0;
             return res;
         }
 
@@ -334,6 +334,7 @@ namespace CubeInterface
             TxBuf[TxBufIdx++] = msgEnd;
             DiagsLog.WriteLine("> Cube type");
             cubeProtocolState = CubeProtocolState.SendGetCubeType;
+            m_AutoResetWait = 2000;
             cubeSocketClient.Write(TxBuf, TxBuf.Length);
             if (WaitForMessageComplete(2000))
                 type = cubeType;
@@ -351,6 +352,7 @@ namespace CubeInterface
             TxBuf[TxBufIdx++] = msgEnd;
             DiagsLog.WriteLine("> Material type");
             cubeProtocolState = CubeProtocolState.SendGetMaterial;
+            m_AutoResetWait = 2000;
             cubeSocketClient.Write(TxBuf, TxBuf.Length);
             if (WaitForMessageComplete(2000))
                 type = materialType;

@@ -152,11 +152,11 @@ namespace CubeInterface
 			}	
 			else
 			{
+				// get network stream
+				myNetworkStream = tcpClient.GetStream();
 				// finished connection
 				if (OnSocketClientStatusChange != null)
 					OnSocketClientStatusChange(socketClientId, SocketClientStatus.Connected);
-				// get network stream
-				myNetworkStream = tcpClient.GetStream();
 				try
 				{
 					// begin asynchronous read
