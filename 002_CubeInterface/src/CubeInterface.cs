@@ -94,12 +94,13 @@ namespace CubeInterface
 			// not currently connected or connecting
 			if (cubeInterfaceConnectionStatus == CubeInterfaceStatusEvent.CubeDisconnected)
 			{
-				successfulInitIssued = cubeSocketClient.Connect(hostIP, hostPort);
-			}
-			
-			// set state only if successful
-			if (successfulInitIssued)
+				// set state first, since the connect callback may finish before Connect returns
 				cubeInterfaceConnectionStatus = CubeInterfaceStatusEvent.CubeConnecting;
+				successfulInitIssued = cubeSocketClient.Connect(hostIP, hostPort);
+				// set state back if unsuccessful
+				if (!successfulInitIssued)
+					cubeInterfaceConnectionStatus = CubeInterfaceStatusEvent.CubeDisconnected;
+			}
 
 			return successfulInitIssued;
 		}
