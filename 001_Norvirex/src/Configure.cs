@@ -627,6 +627,29 @@ namespace Norvirex
         public ConfigMaterial ABS_CUBE = new ConfigMaterial();
         public PrintMode CurrentPrintMode = new PrintMode();
 
+        /// <summary>
+        /// Vertex codes of a .cube file, as SetVectorColor gets them from CompleteReadCube: the code
+        /// with its move flag (128) taken off. Code 2 is never drawn, so none of these is 2.
+        /// </summary>
+        public static class GLSupport
+        {
+            public const int VERTEX_STANDARD = 0;
+            public const int VERTEX_SUPPORT = 1;
+            public const int ADAPTIVE_LIFT = 3;
+            public const int ADAPTIVE_PRINT = 4;
+            public const int VECTRA_SUPPORT = 5;
+            public const int VECTRA_PRINT = 6;
+            public const int ADAPTIVE_ACCEL = 7;
+            public const int VECTRA_STANDARD = 8;
+            public const int HIGH_SPEED = 9;
+            public const int ADAPTIVE_RAPID = 10;
+            public const int VERTEX_COLOR = 11;
+            public const int VERTEX_COLOR_SEC = 12;
+            public const int CURRENT_POSITION = 13;
+            public const int APPROACH = 14;
+            public const int LIFT = 15;
+        }
+
         public virtual Boolean Save()
         {
             String path;

@@ -10,7 +10,7 @@ namespace Norvirex
         /// The buttons depend on style. OK collapses Yes and No; YesNo and YesNoCancel show them
         /// and collapse OK. Other styles keep the layout defaults.
         /// </summary>
-        public DLGMessageBox(MessageBoxButton style)
+        public DLGMessageBox(MessageBoxButton style = MessageBoxButton.YesNo)
         {
             InitializeComponent();
             switch (style)
@@ -38,7 +38,7 @@ namespace Norvirex
             txbTitle2.Text = App.version;
         }
 
-        public bool? _ShowDialog(Window owner, string message)
+        public MessageBoxResult _ShowDialog(Window owner, string message, double fontSize = 12, double x = 0, double y = 0)
         {
             try
             {
@@ -49,6 +49,14 @@ namespace Norvirex
                     this.Owner = owner;
             }
             catch { /*might have owner as a window that is being closed and is not valid, so skip it*/ }
+            // x and y place the box from the owner's centre; without them it opens centred on its owner.
+            if (x != 0 || y != 0)
+            {
+                WindowStartupLocation = WindowStartupLocation.Manual;
+                Left = owner.Left + owner.ActualWidth * 0.5 + x;
+                Top = owner.Top + owner.ActualHeight * 0.5 + y;
+            }
+            FontSize = fontSize;
 
             ((TextBlock)this.Content.GetType().GetProperty("serialno").GetValue(this.Content, null)).Text = System.Environment.MachineName;
 
@@ -59,8 +67,8 @@ namespace Norvirex
             ((TextBlock)this.Content.GetType().GetProperty("message").GetValue(this.Content, null)).Text = message + "\r\r" + "Serial Id: " 
                 + ((TextBlock)this.Content.GetType().GetProperty("serialno").GetValue(this.Content, null)).Text;
             SoundPlayer.play("Sounds/exclamation.wav");
-            // Blocks until a button sets DialogResult: true from OK or Yes, false from No.
-            return base.ShowDialog();
+            // Blocks until a button sets DialogResult: true from OK or Yes answers Yes, anything else No.
+            return base.ShowDialog() == true ? MessageBoxResult.Yes : MessageBoxResult.No;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -81,5 +89,15 @@ namespace Norvirex
         {
             DialogResult = false;
         }
+    }
+
+    /// <summary>
+    /// The dialog's content: offers its serialno, mail and message text blocks to _ShowDialog.
+    /// </summary>
+    public class DLGMessageBoxContent : StackPanel
+    {
+        public TextBlock serialno { get { return (TextBlock)FindName("serialno"); } }
+        public TextBlock mail { get { return (TextBlock)FindName("mail"); } }
+        public TextBlock message { get { return (TextBlock)FindName("message"); } }
     }
 }

@@ -74,14 +74,6 @@ namespace Norvirex
         DateTime m_BtnSizeMouseEnterTime = DateTime.MinValue;
         System.Windows.Threading.DispatcherTimer m_dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
 
-        public enum SUPPORTTYPE : int
-        {
-            UNDEF = 0,
-            NOSUPPORT,
-            MENU,
-            EVERYWHERE
-        }
-
         private SUPPORTTYPE m_SupportPattern = SUPPORTTYPE.UNDEF;
         private bool checkClientVersion = true;
 
@@ -151,21 +143,21 @@ namespace Norvirex
                 // PLAABS uses the PLA settings.
                 if (m_Config.global.Model == MODEL.CUBE2)
                 {
-                    if (m_Config.global.PrintFill == PRINTFILL.Hollow && m_Config.global.Material == MATERIAL.ABS)
+                    if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow && m_Config.global.Material == MATERIAL.ABS)
                         m_Config.CurrentPrintMode = m_Config.ABS.Hollow;
                     if (m_Config.global.PrintFill == PRINTFILL.SemiHollow && m_Config.global.Material == MATERIAL.ABS)
                         m_Config.CurrentPrintMode = m_Config.ABS.Strong;
                     if (m_Config.global.PrintFill == PRINTFILL.SemiSolid && m_Config.global.Material == MATERIAL.ABS)
                         m_Config.CurrentPrintMode = m_Config.ABS.Solid;
 
-                    if (m_Config.global.PrintFill == PRINTFILL.Hollow && m_Config.global.Material == MATERIAL.PLA)
+                    if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow && m_Config.global.Material == MATERIAL.PLA)
                         m_Config.CurrentPrintMode = m_Config.PLA.Hollow;
                     if (m_Config.global.PrintFill == PRINTFILL.SemiHollow && m_Config.global.Material == MATERIAL.PLA)
                         m_Config.CurrentPrintMode = m_Config.PLA.Strong;
                     if (m_Config.global.PrintFill == PRINTFILL.SemiSolid && m_Config.global.Material == MATERIAL.PLA)
                         m_Config.CurrentPrintMode = m_Config.PLA.Solid;
 
-                    if (m_Config.global.PrintFill == PRINTFILL.Hollow && m_Config.global.Material == MATERIAL.PLAABS)
+                    if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow && m_Config.global.Material == MATERIAL.PLAABS)
                         m_Config.CurrentPrintMode = m_Config.PLA.Hollow;
                     if (m_Config.global.PrintFill == PRINTFILL.SemiHollow && m_Config.global.Material == MATERIAL.PLAABS)
                         m_Config.CurrentPrintMode = m_Config.PLA.Strong;
@@ -176,7 +168,7 @@ namespace Norvirex
                 {
                     // Other models map ABS only; any other material keeps the CurrentPrintMode
                     // that Config.Load produced.
-                    if (m_Config.global.PrintFill == PRINTFILL.Hollow && m_Config.global.Material == MATERIAL.ABS)
+                    if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow && m_Config.global.Material == MATERIAL.ABS)
                         m_Config.CurrentPrintMode = m_Config.ABS_CUBE.Hollow;
                     if (m_Config.global.PrintFill == PRINTFILL.SemiHollow && m_Config.global.Material == MATERIAL.ABS)
                         m_Config.CurrentPrintMode = m_Config.ABS_CUBE.Strong;
@@ -330,6 +322,8 @@ namespace Norvirex
                     if (FirmwareVersionLatest2.Length > 0 && Double.TryParse(FirmwareVersionLatest2, out val))
                         FirmwareVersion2 = FirmwareVersionLatest2;
                 }
+                App.version = ClientVersion;
+                App.firmwareVersion = FirmwareVersion;
 
                 // Released only after config, licence and version lookups have completed.
                 ModelListLock.Release(1);
@@ -351,7 +345,7 @@ namespace Norvirex
         public int ConnectCube(string ipAddress)
         {
             int ret = 0;
-            if (cubeInterface.CubeInterfaceConnectionStatus == CubeInterface.CubeInterface.CubeInterfaceStatusEvent.Disconnected)
+            if (cubeInterface.CubeInterfaceConnectionStatus == CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeDisconnected)
             {
                 // A mode other than Print makes cubeInterface_OnBuildFileSendProgressChange ignore
                 // progress events.
@@ -421,40 +415,40 @@ namespace Norvirex
                 // Status values not listed here only produce the log line above.
                 switch (cubeInterfaceStatusEvent)
                 {
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.Disconnected:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeDisconnected:
                         {
                             CubeInterface.DiagsLog.WriteLine("Disconnected from Cube");
                             DisplayTransferErrorMessage("Disconnected from Cube");
                         }
                         break;
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.Connected:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeConnected:
                         {
                             CubeInterface.DiagsLog.WriteLine("Successfully connected to Cube");
                             DisplayTransferErrorMessage("Successfully connected to Cube");
                         }
                         break;
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.NoSuchCubeFound:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeConnectionFail:
                         {
                             CubeInterface.DiagsLog.WriteLine("Connection failed - Check that your Wi-Fi is connected to the Cube ad-hoc Wi-Fi network");
                             DisplayTransferErrorMessage("Connecting to Cube failed.\rCheck that your Wi-Fi is connected\r to the Cube ad-hoc Wi-Fi network");
                         }
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.NoCubeMemoryMedia:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorNoMemoryMedia:
                         {
                             CubeInterface.DiagsLog.WriteLine("No Cube memory media");
                             DisplayTransferErrorMessage("No memory media detected in the Cube");
                         }
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.InsufficientStorageSpace:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorInsufficientStorageSpace:
                         {
                             CubeInterface.DiagsLog.WriteLine("Insufficient storage space on the Cube memory media");
                             DisplayTransferErrorMessage("Insufficient storage space on the Cube memory media");
                         }
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.FileChecksumFail:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorChecksumFail:
                         {
                             CubeInterface.DiagsLog.WriteLine("Build file transfer checksum fail");
                             DisplayTransferErrorMessage("There was a problem transferring the build file.\rPlease retry sending the build file");

@@ -9,12 +9,7 @@ using System.Xml.Serialization;
 using SharpGL;
 using SharpGL.SceneGraph;
 using System.Drawing.Imaging;
-using CubeProtocol;
-using CubesData;
 using CubeInterface;
-using NorvirexSettings;
-using CubeFiles;
-using HIDBL;
 
 namespace Norvirex
 {
@@ -477,7 +472,7 @@ namespace Norvirex
             gl.PushMatrix();
             foreach (Model model in platform.ModelList)
             {
-                if (model.ModelType == ModelType.ObjectType)
+                if (model.ModelType == MODEL_TYPE.STL)
                 {
                     // Names are loaded only while selecting, so each hit carries the model's
                     // ModelID.

@@ -9,8 +9,6 @@ namespace Norvirex {
     public partial class MainWindow : Window
     {
         #region Other Variables
-        private enum View { LeftView, RightView, TopView, BottomView, FrontView, BackView,
-                    IsometricView };
         #endregion // Other Variables
         #region STL functions
 
@@ -88,7 +86,7 @@ namespace Norvirex {
                             (model.MaxExtents[2] - model.MinExtents[2] < 6f))
                         {
                             DLGMessageBox dlgMessageBox = new DLGMessageBox();
-                            MessageBoxResult msgboxResult = dlgMessageBox._ShowDialog(this, "\"" + mFileName + "\"" + "\rIs this model in mm?", -7, -150);
+                            MessageBoxResult msgboxResult = dlgMessageBox._ShowDialog(this, "\"" + mFileName + "\"" + "\rIs this model in mm?", x: -7, y: -150);
                             // Any answer other than Yes, including closing the box, rescales the
                             // model by IN_MM.
                             if (msgboxResult != MessageBoxResult.Yes)

@@ -21,7 +21,7 @@ namespace Norvirex {
                     // These are independent ifs, not else-ifs, and each fill/material pair matches
                     // at most one. If none matches, CurrentPrintMode keeps whatever it held
                     // before.
-                    if (m_Config.global.PrintFill == PRINTFILL.Hollow && m_Config.global.Material == MATERIAL.ABS)
+                    if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow && m_Config.global.Material == MATERIAL.ABS)
                     {
                         m_Config.CurrentPrintMode = m_Config.ABS.Hollow;
                     }
@@ -34,7 +34,7 @@ namespace Norvirex {
                         m_Config.CurrentPrintMode = m_Config.ABS.Solid;
                     }
 
-                    if (m_Config.global.PrintFill == PRINTFILL.Hollow && m_Config.global.Material == MATERIAL.PLA)
+                    if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow && m_Config.global.Material == MATERIAL.PLA)
                     {
                         m_Config.CurrentPrintMode = m_Config.PLA.Hollow;
                     }
@@ -47,7 +47,7 @@ namespace Norvirex {
                         m_Config.CurrentPrintMode = m_Config.PLA.Solid;
                     }
 
-                    if (m_Config.global.PrintFill == PRINTFILL.Hollow && m_Config.global.Material == MATERIAL.PLAABS)
+                    if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow && m_Config.global.Material == MATERIAL.PLAABS)
                     {
                         // Mixed PLA/ABS: only the first cube file (printedModels == 1) gets PLA
                         // settings, and every later file gets ABS. With three files the modes are
@@ -76,7 +76,7 @@ namespace Norvirex {
                 {
                     // For any model other than CUBE2, only ABS pairs select a mode. Any other
                     // material leaves CurrentPrintMode unchanged.
-                    if (m_Config.global.PrintFill == PRINTFILL.Hollow && m_Config.global.Material == MATERIAL.ABS)
+                    if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow && m_Config.global.Material == MATERIAL.ABS)
                     {
                         m_Config.CurrentPrintMode = m_Config.ABS_CUBE.Hollow;
                     }
@@ -315,7 +315,7 @@ namespace Norvirex {
                         // Hollow maps to the low hatch and SemiSolid to the high hatch; anything
                         // else, such as SemiHollow, falls through to the medium hatch.
                         float fillspacing = 0.0f;
-                        if (m_Config.global.PrintFill == PRINTFILL.Hollow)
+                        if (m_Config.global.PrintFill == PRINTFILL.AlmostHollow)
                         {
                             fillspacing = m_Config.CurrentPrintMode.CUBE_LOW_HATCH;
                         }
@@ -846,7 +846,7 @@ namespace Norvirex {
         private void btnSendPrntFile_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // Sending requires an established link, and nothing is opened otherwise.
-            if (cubeInterface.CubeInterfaceConnectionStatus != CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CONNECTED)
+            if (cubeInterface.CubeInterfaceConnectionStatus != CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeConnected)
             {
                 CubeInterface.DiagsLog.WriteLine("ERROR: Not connected to Cube");
                 DLGMessageBox alert = new DLGMessageBox(System.Windows.MessageBoxButton.OK);

@@ -20,12 +20,9 @@ namespace Norvirex
     /// <summary>
     /// Delegates
     /// </summary>
-    public delegate void DELEGATE_VoidModel(Model model);
-    public delegate void DELEGATE_VoidVoid();
     public delegate void DELEGATE_VoidInt(int modelID);
     public delegate void DELEGATE_VoidRectangle(Rectangle rectangle);
     public delegate void DELEGATE_VoidTextBlock(TextBlock textBlock);
-    public delegate void DELEGATE_VoidString(String inString);
     public delegate void DELEGATE_VoidBitmapSource(BitmapSource bitmapSource);
     public delegate void DELEGATE_VoidSaveFileDialog(SaveFileDialog fileDialog);
 

@@ -11,7 +11,6 @@ using System.Reflection;
 using System.Net;
 
 using SharpGL;
-using SharpGL.OpenGLAttributes;
 
 using Microsoft.Win32;
 using CubeInterface;

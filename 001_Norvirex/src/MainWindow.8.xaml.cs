@@ -11,8 +11,6 @@ using System.Xml.Serialization;
 using System.Runtime.InteropServices;
 
 using SharpGL;
-using SharpGL.Version;
-using SharpGL.Enumerations;
 using SharpGL.WPF;
 
 using Norvirex.Properties;
@@ -137,13 +135,6 @@ namespace Norvirex
         public enum DPYTYPE { Wireframe, Shaded, WireframeShaded, Points }
         enum SUPPORTTYPE { CURTAIN_SUPPORTS = 0, FINEPOINT_SUPPORTS, UNDEF };
 
-        /// <summary>
-        /// Cdecl import; the string goes as ANSI by default, and every ref argument receives a
-        /// value from the library.
-        /// </summary>
-        [DllImport("convergecube.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int LoadCubeFile(string cubeFileName, ref float minutes, ref float material,
-            ref int numberOfVertices, ref float minX, ref float minY, ref float minZ, ref float maxX, ref float maxY, ref float maxZ);
     
         private void CompleteReadCube(ref byte[] byteBuffer, int numberOfVertices)
         {
@@ -356,6 +347,8 @@ namespace Norvirex
     public partial class App : Application
     {
         public static string[] mArgs = null;
+        public static string version = "";
+        public static string firmwareVersion = "";
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {

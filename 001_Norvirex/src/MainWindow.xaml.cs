@@ -21,35 +21,14 @@ namespace Norvirex
     {
 		private CubeInterface.CubeInterface cubeInterface;
 
-        enum Action
-        {
-            /// <summary>
-            /// Select is the first member, so an unset ActionMode is Select.
-            /// </summary>
-            Select, // default
-            Move,
-            Rotate,
-        };
 
         private Action ActionMode;
 
-        enum MouseState
-        {
-            Up,
-            Down,
-            Move,
-        }
 
-        private MouseState MouseStatus = MouseState.Up;
+        private MouseState MouseStatus = MouseState.MouseInactive;
 
-        enum HotKeyState
-        {
-            Up,
-            Down,
-            Move,
-        }
 
-        private HotKeyState HK_State = HotKeyState.Up;
+        private HotKeyState HK_State = HotKeyState.HotKey_Inactive;
 
 		private float m_RatioInX;
         private float m_RatioInY;
@@ -59,18 +38,6 @@ namespace Norvirex
         private bool m_bPartExisting;
         private double m_angle;
 
-        enum View
-        {
-            None,
-            Isometric,
-            Right,
-            Left,
-            Front,
-            Back,
-            Top,
-            Bottom,
-        }
-        ;
 
 
 
@@ -824,7 +791,7 @@ namespace Norvirex
 
 				// SemiHollow is shown to the user as "Strong". Any mode other than Hollow or
 				// SemiHollow is shown as "Solid".
-				if (mode == PRINTFILL.Hollow)
+				if (mode == PRINTFILL.AlmostHollow)
 					this.PrintMode.Content = PrintFillMessage + " Hollow";
 				else if (mode == PRINTFILL.SemiHollow)
 					this.PrintMode.Content = PrintFillMessage +" Strong";
