@@ -549,12 +549,12 @@ namespace CubePrinterForm
                 switch (cubeInterfaceStatusEvent)
                 {
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_DISCONNECTED:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeDisconnected:
                         DiagsLog.WriteLine("Disconnected from Cube");
                         label1.Text = "Disconnected";
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_CONNECTED:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeConnected:
                         DiagsLog.WriteLine("Successfully connected to Cube");
                         label1.Text = "Connected";
                         // Once connected, cubeit runs with the model and material read from the
@@ -566,12 +566,12 @@ namespace CubePrinterForm
 
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_CONNECTION_ERROR:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeConnectionFail:
                         DiagsLog.WriteLine("Connection failed - Check that your Wi-Fi is connected to the Cube ad-hoc Wi-Fi network");
                         CurrentState = CubeState.CONNECTION_ERROR;
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_BUILD_FILE_SEND_COMPLETE:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.BuildFileTransferComplete:
                         DiagsLog.WriteLine("Successfully file transfer to Cube");
                         CurrentState = CubeState.FILE_TRANSFER_COMPLETE;
 
@@ -580,15 +580,15 @@ namespace CubePrinterForm
 
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_BUILD_FILE_SEND_ERROR_NO_CUBE_MEDIA:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorNoMemoryMedia:
                         DiagsLog.WriteLine("No Cube memory media");
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_BUILD_FILE_SEND_ERROR_NO_CUBE_STORAGE_SPACE:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorInsufficientStorageSpace:
                         DiagsLog.WriteLine("Insufficient storage space on the Cube memory media");
                         break;
 
-                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_BUILD_FILE_TRANSFER_CHECKSUM_FAIL:
+                    case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorChecksumFail:
                         DiagsLog.WriteLine("Build file transfer checksum fail");
                         break;
 
@@ -731,7 +731,7 @@ namespace CubePrinterForm
                     label1.Text = "Preparing...";
 
                     // Get cube model and material
-                    if (cubeInterface.CubeInterfaceConnectionStatus == CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_CONNECTED)
+                    if (cubeInterface.CubeInterfaceConnectionStatus == CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeConnected)
                     {
                         // Any reply other than 2 counts as model 1. Any material other than 0 or 1
                         // falls back to ABS (0).
@@ -789,7 +789,7 @@ namespace CubePrinterForm
                             File.Delete(CubeFileNameWithPath);
                         }
 
-                        if (cubeInterface.CubeInterfaceConnectionStatus == CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CUBE_INTERFACE_CONNECTED)
+                        if (cubeInterface.CubeInterfaceConnectionStatus == CubeInterface.CubeInterface.CubeInterfaceStatusEvent.CubeConnected)
                         {
                             label1.Text = "Prepare Successful";
                             CurrentState = CubeState.FILE_TRANSFER_SETUP;
