@@ -185,7 +185,7 @@ namespace Norvirex
             for (int i = 0; i < 3; i++)
             {
                 m_AllPartsCenter[i] = (m_AllPartsMin[i] + m_AllPartsMax[i]) / 2.0f;
-                m_WithWorkVolumeCenter[i] = (m_WorkVolumeMax[i] + m_WorkVolumeMin[i]) / 2.0f;
+                m_WithWorkVolumeCenter[i] = (m_WithWorkVolumeMax[i] + m_WithWorkVolumeMin[i]) / 2.0f;
             }
         }
     }
