@@ -205,14 +205,6 @@ namespace Norvirex
 			this.Top = MainH + -380.0;
             // A Checked handler fires only when a radio changes to checked. Re-showing with a
             // radio that is already checked runs no handler.
-            if (m_Config.global.Model == MODEL.CUBE2)
-            {
-                this.radioButtonCube2.IsChecked = true;
-            }
-            else
-            {
-                this.radioButtonCube.IsChecked = true;
-            }
             switch (m_Config.global.Material)
             {
                 case MATERIAL.PLA:
@@ -236,6 +228,16 @@ namespace Norvirex
                 case PRINTFILL.SemiSolid:
                     this.rdBtnSolid.IsChecked = true;
                     break;
+            }
+            // The model radio comes last: its handler re-checks fill and material from the flags
+            // the two switches above have just set, so the stored choice is not replaced.
+            if (m_Config.global.Model == MODEL.CUBE2)
+            {
+                this.radioButtonCube2.IsChecked = true;
+            }
+            else
+            {
+                this.radioButtonCube.IsChecked = true;
             }
 			this.Show();
 		}

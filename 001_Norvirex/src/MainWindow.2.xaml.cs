@@ -371,6 +371,12 @@ namespace Norvirex
         /// </summary>
         void cubeInterface_OnBuildFileSendComplete()
         {
+            // Raised on the socket's receive thread; the message box needs the UI thread.
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new DELEGATE_VoidVoid(cubeInterface_OnBuildFileSendComplete));
+                return;
+            }
             // obtain the fileName from the filePath
             string BuildFileName = CubeFileName;
             BuildFileName = BuildFileName.Substring(BuildFileName.LastIndexOf("\\") + 1);

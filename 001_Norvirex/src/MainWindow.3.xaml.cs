@@ -558,6 +558,8 @@ namespace Norvirex
             my_cy = gl.RenderContextProvider.Height;
 
             platform.ComputeAllTheExtents();
+            // Free rotation pivots around the parts while there are any (SetupViewingTransform).
+            m_bPartExisting = (platform.ModelList.Count > 0);
 
             // Clear the color and depth buffers.
             gl.Clear(OpenGL.GL_COLOR_BUFFER_BIT | OpenGL.GL_DEPTH_BUFFER_BIT);

@@ -395,8 +395,9 @@ namespace Norvirex {
                     int materialabs = 0;
                     if (m_Config.global.Material == MATERIAL.ABS)
                         materialabs = 1;
-                    // Under mixed material, only the first cube file sets this flag.
-                    if (m_Config.global.Material == MATERIAL.PLAABS && printedModels == 1)
+                    // Under mixed material the first cube file is built with the PLA settings
+                    // above, so only the later (ABS) files set this flag.
+                    if (m_Config.global.Material == MATERIAL.PLAABS && printedModels != 1)
                         materialabs = 1;
                     // Model code is 1 for CUBE and 2 for everything else.
                     int model = 2;

@@ -489,6 +489,8 @@ namespace Norvirex
                     model.ReadSTL(verifiedSTLname);
                     model.ModelName = verifiedSTLname;
                     model.ModelWorkName = verifiedSTLname;
+                    // The fixed triangles are shown only once their display list is rebuilt.
+                    CreateDisplayList(model);
                 }
             }
             else
@@ -893,6 +895,9 @@ namespace Norvirex
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // Settings changed outside Print Options (colours, creation file defaults) are kept.
+            m_Config.Save();
+
             // Each dialog field stays null until that dialog is created, so each one is checked
             // before it is closed.
             if (this.DLGDiscover != null)

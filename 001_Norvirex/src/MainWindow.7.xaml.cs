@@ -66,280 +66,280 @@ namespace Norvirex
         private void btnOpen_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/ImportLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/ImportLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnOpen_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/ImportLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/ImportLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnFix_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/HealLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/HealLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnFix_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/HealLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/HealLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnOrientScale_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/OrientScaleLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/OrientScaleLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnOrientScale_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/OrientScaleLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/OrientScaleLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnCenter_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/CenterLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/CenterLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnCenter_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/CenterLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/CenterLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnCreatePrntFile_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/BuildLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/BuildLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnCreatePrntFile_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/BuildLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/BuildLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnSendPrntFile_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/PrintLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/PrintLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnSendPrntFile_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/PrintLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/PrintLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnColors_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/ColorsLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/ColorsLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnColors_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/ColorsLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/ColorsLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnNorvirex_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/LinkCubeLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/LinkCubeLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnNorvirex_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/LinkCubeLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/LinkCubeLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnPrintOptions_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/SettingsLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/SettingsLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnPrintOptions_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/SettingsLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/SettingsLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnHelp_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/HelpLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/HelpLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnHelp_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/HelpLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/HelpLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnModelInfo_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/ModelInfoLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/ModelInfoLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnModelInfo_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/ModelInfoLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/ModelInfoLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnSave_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/SaveLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/SaveLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnSave_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/SaveLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/SaveLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnUnload_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/UnloadLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/UnloadLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnUnload_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/UnloadLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/UnloadLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnIsometric_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/IsoViewLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/IsoViewLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnIsometric_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/IsoViewLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/IsoViewLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnB_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/BottomViewLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/BottomViewLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnB_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/BottomViewLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/BottomViewLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnT_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/TopViewLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/TopViewLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnT_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/TopViewLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/TopViewLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnBk_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/BackViewLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/BackViewLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnBk_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/BackViewLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/BackViewLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnF_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/FrontViewLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/FrontViewLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnF_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/FrontViewLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/FrontViewLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnL_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/LeftViewLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/LeftViewLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnL_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/LeftViewLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/LeftViewLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }
         private void btnR_MouseEnter(object sender, MouseEventArgs e)
         {
             Image image1 = new Image();
-            Uri uri1 = new Uri("pack://application:,,/Image/RightViewLarge1.png");
+            Uri uri1 = new Uri("pack://application:,,,/Image/RightViewLarge1.png");
             image1.Source = new BitmapImage(uri1);
             ((Button)sender).Content = image1;
         }
         private void btnR_MouseLeave(object sender, MouseEventArgs e)
         {
             Image image2 = new Image();
-            Uri uri2 = new Uri("pack://application:,,/Image/RightViewLarge.png");
+            Uri uri2 = new Uri("pack://application:,,,/Image/RightViewLarge.png");
             image2.Source = new BitmapImage(uri2);
             ((Button)sender).Content = image2;
         }

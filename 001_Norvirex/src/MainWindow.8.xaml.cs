@@ -336,6 +336,14 @@ namespace Norvirex
                     m_DLGCubeFileInfo.MaxExtentX = maxX;
                     m_DLGCubeFileInfo.MaxExtentY = maxY;
                     m_DLGCubeFileInfo.MaxExtentZ = maxZ;
+
+                    m_DLGCubeFileInfo.ExtentX = maxX - minX;
+                    m_DLGCubeFileInfo.ExtentY = maxY - minY;
+                    m_DLGCubeFileInfo.ExtentZ = maxZ - minZ;
+
+                    m_DLGCubeFileInfo.CenterX = (maxX + minX) / 2.0f;
+                    m_DLGCubeFileInfo.CenterY = (maxY + minY) / 2.0f;
+                    m_DLGCubeFileInfo.CenterZ = (maxZ + minZ) / 2.0f;
                 }
             }
         }

@@ -713,6 +713,8 @@ namespace Norvirex
 				// The orient and scale dialog must exist before this runs; its knobs are refreshed
 				// to show values in the new units.
 				m_DLGOrientScale.DefaultUnits = units;
+				// The platform extents change with the units; the translation sliders map onto them.
+				m_DLGOrientScale.SetExtents(platform.PlatformExtents);
 				m_DLGOrientScale.UpdateKnobs();
             }
         }

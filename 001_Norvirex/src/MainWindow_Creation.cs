@@ -640,7 +640,7 @@ namespace Norvirex {
                         // Calculate normals and send triangles to stl file
                         for (int counter = 0; counter < model.m_NumberOfTriangles; counter++)
                         {
-                            T = model.m_Triangles[counter];
+                            T = new Triangle(model.m_Triangles[counter]);
                             for (int i = 0; i < 3; i++)
                             {
                                 tempvertices[0] = T.Vertices[i].x;
