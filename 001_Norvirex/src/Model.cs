@@ -116,12 +116,12 @@ namespace Norvirex
         // Support generation writes these beside the work file before slicing begins.
         public string CTLFileName
         {
-            get { return BaseName(ModelWorkName) + ".ctl"; }
+            get { return Path.ChangeExtension(ModelWorkName, ".ctl"); }
         }
 
         public string ODFFileName
         {
-            get { return BaseName(ModelWorkName) + ".odf"; }
+            get { return Path.ChangeExtension(ModelWorkName, ".odf"); }
         }
 
         public ModelMatrix CurrentMatrix
@@ -304,15 +304,9 @@ namespace Norvirex
         /// </summary>
         public void ApplyModelMatrix()
         {
-            float[] p = new float[3];
             for (int i = 0; i < m_NumberOfTriangles; i++)
             {
-                for (int j = 0; j < 3; j++)
-                {
-                    TransformedVertex(m_Triangles[i].Vertices[j], p);
-                    m_Triangles[i].Vertices[j] = new Vertex(p[0], p[1], p[2]);
-                }
-                m_Triangles[i].normal = m_Triangles[i].find_normal();
+                m_Triangles[i] = TransformedTriangle(m_Triangles[i]);
             }
         }
 
@@ -363,6 +357,22 @@ namespace Norvirex
         private void TransformedVertex(Vertex v, float[] result)
         {
             m_CurrentMatrix.GetTransformedVertex(new float[] { v.x, v.y, v.z }, result);
+        }
+
+        /// <summary>
+        /// A copy of t placed by CurrentMatrix, with its normal recomputed.
+        /// </summary>
+        private Triangle TransformedTriangle(Triangle t)
+        {
+            Triangle placed = new Triangle(t);
+            float[] p = new float[3];
+            for (int j = 0; j < 3; j++)
+            {
+                TransformedVertex(placed.Vertices[j], p);
+                placed.Vertices[j] = new Vertex(p[0], p[1], p[2]);
+            }
+            placed.normal = placed.find_normal();
+            return placed;
         }
 
         #endregion // Transforms
@@ -510,16 +520,9 @@ namespace Norvirex
                 {
                     bw.Write(m_header, 0, 80);
                     bw.Write(m_NumberOfTriangles);
-                    float[] p = new float[3];
                     for (int i = 0; i < m_NumberOfTriangles; i++)
                     {
-                        Triangle t = new Triangle(m_Triangles[i]);
-                        for (int j = 0; j < 3; j++)
-                        {
-                            TransformedVertex(t.Vertices[j], p);
-                            t.Vertices[j] = new Vertex(p[0], p[1], p[2]);
-                        }
-                        t.normal = t.find_normal();
+                        Triangle t = TransformedTriangle(m_Triangles[i]);
                         bw.Write(t.normal.x); bw.Write(t.normal.y); bw.Write(t.normal.z);
                         for (int j = 0; j < 3; j++)
                         {
@@ -546,10 +549,9 @@ namespace Norvirex
         /// </summary>
         public string CreateSliceParamsFile(string workName, MODEL_TYPE type)
         {
-            string baseName = BaseName(workName);
-            crgFileName = baseName + ".crg";
-            sliFileName = baseName + ".sli";
-            sliMessageFileName = baseName + ".msg";
+            crgFileName = Path.ChangeExtension(workName, ".crg");
+            sliFileName = Path.ChangeExtension(workName, ".sli");
+            sliMessageFileName = Path.ChangeExtension(workName, ".msg");
             CultureInfo ci = CultureInfo.InvariantCulture;
             try
             {
@@ -585,16 +587,6 @@ namespace Norvirex
             {
                 return e.Message;
             }
-        }
-
-        /// <summary>
-        /// The name without its extension; a name without one is kept whole.
-        /// </summary>
-        private static string BaseName(string fileName)
-        {
-            int dot = fileName.LastIndexOf('.');
-            int folder = Math.Max(fileName.LastIndexOf('\\'), fileName.LastIndexOf('/'));
-            return (dot > folder) ? fileName.Substring(0, dot) : fileName;
         }
 
         #endregion // Files
