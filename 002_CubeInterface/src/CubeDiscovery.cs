@@ -52,7 +52,15 @@ namespace CubeInterface
                 // removed.
                 string s = Encoding.ASCII.GetString(receiveBytes, 60, 31);
                 string friendlyName = s.TrimEnd(new char[] { '\x00' });
-                accumulatedDiscoveredCubes.Add(new DiscoveredCube(ipEndPoint.Address, friendlyName));
+                // Adds to a copy, so a list that callers may be enumerating never changes.
+                lock (this)
+                {
+                    List<DiscoveredCube> cubes = new List<DiscoveredCube>(accumulatedDiscoveredCubes);
+                    cubes.Add(new DiscoveredCube(ipEndPoint.Address, friendlyName));
+                    if (DiscoveredCubes == accumulatedDiscoveredCubes)
+                        DiscoveredCubes = cubes;
+                    accumulatedDiscoveredCubes = cubes;
+                }
             }
 
             // Re-arms the receive so listening continues after every datagram.
@@ -79,8 +87,11 @@ namespace CubeInterface
         /// </summary>
         private void tmrAccumulatedCubeIPaddresses_Elapsed(object sender, ElapsedEventArgs e)
         {
-            DiscoveredCubes = accumulatedDiscoveredCubes;
-            accumulatedDiscoveredCubes = new List<DiscoveredCube>();
+            lock (this)
+            {
+                DiscoveredCubes = accumulatedDiscoveredCubes;
+                accumulatedDiscoveredCubes = new List<DiscoveredCube>();
+            }
             Console.WriteLine("Timer: DiscoveredCubes = {0}", DiscoveredCubes.Count);
         }
     }

@@ -205,13 +205,17 @@ namespace CubeInterface
                             // Runs synchronously on the receive callback, so the whole file is
                             // written before this handler returns.
                             SendBuildFile();
-                            if (abortSendBuildFile == false)
+                            if (abortSendBuildFile == false && m_FileSendError == false)
                                 SendEndBuildFile();
                             else
                             {
                                 abortSendBuildFile = false;
                                 SendAbortSendBuildFile();
                                 cubeProtocolState = CubeProtocolState.Idle;
+                                // A send that failed partway is aborted and still completes, so
+                                // the caller reads FileSendError.
+                                if (m_FileSendError && OnBuildFileSendComplete != null)
+                                    OnBuildFileSendComplete();
                             }
                         }
                         else
@@ -238,11 +242,12 @@ namespace CubeInterface
                     case CubeProtocolState.SendBuildFileCheckSum:
                         if (messageResponseCode != MessageResponseCode.Ok)
                         {
+                            m_FileSendError = true;
                             if (OnCubeResponse != null)
                                 OnCubeResponse(messageResponseCode);
                         }
                         // Completion is raised even when the checksum response is an error, after
-                        // that error has been reported.
+                        // that error has been reported and FileSendError set.
                         cubeProtocolState = CubeProtocolState.Idle;
                         DiagsLog.WriteLine("Transfer complete");
                         if (OnBuildFileSendComplete != null)
@@ -273,7 +278,7 @@ namespace CubeInterface
         /// </summary>
         private ushort CalculateChecksum()
         {
-            FileStream fileStream = new FileStream(buildFilePath, FileMode.Open);
+            FileStream fileStream = new FileStream(buildFilePath, FileMode.Open, FileAccess.Read);
             // http://en.wikipedia.org/wiki/Fletcher's_checksum
             byte[] checkSumBuf = new byte[4096];
             int length;
@@ -293,6 +298,7 @@ namespace CubeInterface
             }
             catch (Exception e)
             {
+                m_FileSendError = true;
                 DiagsLog.WriteLine("CubeProtocol: Error generating checksum:\n" + e.ToString());
             }
             finally
@@ -384,7 +390,7 @@ namespace CubeInterface
             {
                 byte percent = 0;
                 if (OnBuildFileSendProgressChange != null) OnBuildFileSendProgressChange(0);
-                fileStream = new FileStream(buildFilePath, FileMode.Open);
+                fileStream = new FileStream(buildFilePath, FileMode.Open, FileAccess.Read);
                 // One spare byte because an escaped byte adds two entries and the flush check runs
                 // only after both are stored.
                 byte[] TxBuf = new byte[4097];

@@ -27,19 +27,22 @@ namespace CubeInterface
                 string codeBase = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
                 UriBuilder uri = new UriBuilder(codeBase);
                 string path = Uri.UnescapeDataString(uri.Path);
-                logPath = Path.GetDirectoryName(path);
-                logPath = Path.Combine(logPath, "Logs");
-                if (!Directory.Exists(logPath))
+                // Built in a local and published once ready, so another thread never writes to a
+                // half-built path.
+                string logFolder = Path.GetDirectoryName(path);
+                logFolder = Path.Combine(logFolder, "Logs");
+                if (!Directory.Exists(logFolder))
                 {
                     // A failure to create the folder is ignored here; the write below then fails
                     // and is reported to the console.
                     try
                     {
-                        Directory.CreateDirectory(logPath);
+                        Directory.CreateDirectory(logFolder);
                     }
                     catch
                     {}
                 }
+                logPath = logFolder;
             }
 
             // Builds yyyyMMdd with zero padding, e.g. 2 March of year 2024 gives "20240302", so

@@ -85,11 +85,11 @@ namespace CubeInterface
 					myTcpClient.Connect(IPAddress.Parse(hostIP), hostPort);
 				
 					// get network stream
+					myNetworkStream = myTcpClient.GetStream();
 					DiagsLog.WriteLine("SocketClient: Connected");
 					connected = true;
 					if(OnSocketClientStatusChange != null)
 					   OnSocketClientStatusChange(socketClientId, SocketClientStatus.Connected);
-					myNetworkStream = myTcpClient.GetStream();
 					try
 					{
 						// begin asynchronous read
@@ -113,6 +113,7 @@ namespace CubeInterface
 		
 		internal bool Connect(string hostIP, int hostPort)
 		{
+			bool connectIssued = false;
 			if(!connecting &&
 			   myNetworkStream != null &&
 			   myNetworkStream.CanWrite)
@@ -129,24 +130,35 @@ namespace CubeInterface
 					// create TcpClient
 					myTcpClient = new TcpClient();
 					myTcpClient.NoDelay = true;
-					// connect to host
-					myTcpClient.BeginConnect(IPAddress.Parse(hostIP), hostPort, new AsyncCallback(ConnectCallback), myTcpClient);
+					// connect to host; set the flag first, since the callback may finish before BeginConnect returns
 					connecting = true;
+					myTcpClient.BeginConnect(IPAddress.Parse(hostIP), hostPort, new AsyncCallback(ConnectCallback), myTcpClient);
+					connectIssued = true;
 				} 
 				catch (Exception e) 
 				{
+					connecting = false;
 					DiagsLog.WriteLine("SocketClient: Connect error: \r\n" + e);
 				}
 			}
-			return connecting;
+			return connectIssued;
 		}
 
 		private void ConnectCallback(IAsyncResult ar)
 		{
 			TcpClient tcpClient = (TcpClient)ar.AsyncState;
+			try
+			{
+				tcpClient.EndConnect(ar);
+			}
+			catch(SocketException)
+			{
+				// refused or unreachable: Connected stays false
+			}
 			if(!tcpClient.Connected)
 			{
 				// did not connect
+				tcpClient.Close();
 				if (OnSocketClientStatusChange != null)
 					OnSocketClientStatusChange(socketClientId, SocketClientStatus.ConnectFailed);
 			}	

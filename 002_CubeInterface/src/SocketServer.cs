@@ -45,6 +45,7 @@ namespace CubeInterface
 			catch(Exception e)
 			{
 				DiagsLog.WriteLine("Caught exception:\r\n" + e);
+				throw;
 			}
 			try
 			{
@@ -77,7 +78,7 @@ namespace CubeInterface
 				if (networkStream.CanWrite)
 				{
 					networkStream.BeginWrite(sendBuffer, 0, sendBuffer.Length, new AsyncCallback(WriteCallback), networkStream);
-					TotalBytesSent += (uint)sendBuffer.Length;
+					lock (this) TotalBytesSent += (uint)sendBuffer.Length;
 					sendData = true;
 				}
 				else
@@ -160,7 +161,7 @@ namespace CubeInterface
 				if(bytesRead > 0)
 				{
 					// statistics
-					TotalBytesReceived += (uint)bytesRead;
+					lock (this) TotalBytesReceived += (uint)bytesRead;
 
 					// copy read buffer
 					byte[] rxBuffer = new byte[bytesRead];
@@ -169,7 +170,15 @@ namespace CubeInterface
 					// process received data
 					if (OnReceiveData != null)
 					{
-						OnReceiveData(rxBuffer, connInfo.SocketNetworkStream);
+						try
+						{
+							OnReceiveData(rxBuffer, connInfo.SocketNetworkStream);
+						}
+						catch (Exception e)
+						{
+							// a failing handler must not stop the reads below
+							DiagsLog.WriteLine("SocketServer: Caught Exception:\r\n" + e);
+						}
 					}
 					// read next data
 					connInfo.SocketNetworkStream.BeginRead(connInfo.RxBuffer, 0, 256, new AsyncCallback(ReadCallback), connInfo);

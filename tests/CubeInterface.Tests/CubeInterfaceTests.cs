@@ -139,8 +139,12 @@ public class CubeInterfaceTests
 				data = peer.ReadData(); peer.Answer('0');
 				checksum = peer.ReadFrame(); peer.Answer('0');
 			});
-			cube.SendBuildFile(path.Replace('/', '\\'));
-			Assert.True(complete.WaitOne(10000));
+			// Another program holding the file open for reading does not stop the send.
+			using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				cube.SendBuildFile(path.Replace('/', '\\'));
+				Assert.True(complete.WaitOne(10000));
+			}
 			printer.Wait(5000);
 			Assert.Equal("S10000", size);
 			Assert.Equal("N" + name, fileName);
@@ -178,6 +182,8 @@ public class CubeInterfaceTests
 			cube.SendBuildFile(path);
 			Assert.True(reported.WaitOne(5000));
 			printer.Wait(5000);
+			// A checksum the printer refuses makes the completed send a failed one.
+			Assert.Equal(failingStep == 3, cube.FileSendError);
 		}
 	}
 
@@ -226,6 +232,18 @@ public class CubeInterfaceTests
 		DiscoveredCube cube = Assert.Single(discovery.DiscoveredCubes);
 		Assert.Equal(IPAddress.Loopback, cube.IPAddress);
 		Assert.Equal("Cube Alpha", cube.FriendlyName);
+
+		// The list can be walked while announcements from other printers come in.
+		Task announce = Task.Run(() =>
+		{
+			for (int i = 2; i < 200; i++)
+				using (var udp = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0." + i), 0)))
+					udp.Send(new byte[100], 100, "127.0.0.1", 55555);
+		});
+		while (!announce.IsCompleted)
+			foreach (DiscoveredCube d in discovery.DiscoveredCubes) Assert.NotNull(d.FriendlyName);
+		Thread.Sleep(500);
+		Assert.Equal(199, discovery.DiscoveredCubes.Count);
 	}
 
 	[Fact]
@@ -255,11 +273,19 @@ public class CubeInterfaceTests
 		var received = new ManualResetEvent(false);
 		byte[] rx = null;
 		server.OnNewConnection += s => connected.Set();
-		server.OnReceiveData += (buffer, stream) => { rx = buffer; server.Write(new byte[] { 9, 8 }, stream); received.Set(); };
+		var thrown = new ManualResetEvent(false);
+		server.OnReceiveData += (buffer, stream) =>
+		{
+			if (buffer[0] == 0) { thrown.Set(); throw new InvalidOperationException(); }
+			rx = buffer; server.Write(new byte[] { 9, 8 }, stream); received.Set();
+		};
 		server.OpenTcpSocketListener(port);
 		using (var client = new TcpClient("127.0.0.1", port))
 		{
 			Assert.True(connected.WaitOne(5000));
+			// A handler that throws does not stop the reading of what follows.
+			client.GetStream().Write(new byte[] { 0 }, 0, 1);
+			Assert.True(thrown.WaitOne(5000));
 			client.GetStream().Write(new byte[] { 1, 2, 3 }, 0, 3);
 			Assert.True(received.WaitOne(5000));
 			Assert.Equal(new byte[] { 1, 2, 3 }, rx);
