@@ -116,19 +116,21 @@ namespace CubePrinterForm
                 try
                 {
 
-                    WebClient client = new WebClient();
-                    if (File.Exists(CubeFileName))
+                    using (WebClient client = new WebClient())
                     {
-                        // A stale file with the same name is removed first, so an older download
-                        // is never passed on to cubeit.
-                        File.Delete(CubeFileName);
+                        if (File.Exists(CubeFileName))
+                        {
+                            // A stale file with the same name is removed first, so an older download
+                            // is never passed on to cubeit.
+                            File.Delete(CubeFileName);
+                        }
+
+                        client.DownloadFile(CreationFile, CubeFileName);
+                        exitCode = 0;
                     }
 
-                    client.DownloadFile(CreationFile, CubeFileName);
-                    exitCode = 0;
-
                 }
-                catch (WebException ex)
+                catch (Exception ex)
                 {
                     exitCode = -1;
                     errorString = "Exception Message :" + ex.Message;
@@ -247,7 +249,8 @@ namespace CubePrinterForm
             public void runNorvirexIT()
             {
 
-
+                try
+                {
                     using (Process proc = Process.Start(start))
                     {
                         proc.WaitForExit();
@@ -265,7 +268,12 @@ namespace CubePrinterForm
                             exitCode = 0;
                         }
                     }
-
+                }
+                catch (Exception)
+                {
+                    // cubeit could not be started
+                    exitCode = -1;
+                }
 
             }
         }
@@ -288,8 +296,8 @@ namespace CubePrinterForm
             public NorvirexSaveFile(string sourceFileName, string cubeFileName, AutoResetEvent EventDone)
             {
                 // Path of the .cube file built next to the download, made by swapping the
-                // extension after the last '.'. The source name must contain a '.'.
-                DownloadFileNameWithPath = sourceFileName.Remove(sourceFileName.LastIndexOf('.')) + ".cube"; 
+                // extension, or adding one to a name without it.
+                DownloadFileNameWithPath = Path.ChangeExtension(sourceFileName, ".cube"); 
                 CubeFileName = cubeFileName;
                 autoEvent = EventDone;
 
@@ -303,7 +311,7 @@ namespace CubePrinterForm
                     saveFileDialog1.InitialDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
                     string file = CubeFileName;
-                    file = file.Remove(file.LastIndexOf('.')) + ".cube";
+                    file = Path.ChangeExtension(file, ".cube");
 
                     saveFileDialog1.FileName = file;
                     saveFileDialog1.Filter = "Cube Files (*.cube)|*.cube";
@@ -386,6 +394,7 @@ namespace CubePrinterForm
             if (args.Count() < 2)
             {
                 MessageBox.Show("No Parameter found");
+                CurrentState = CubeState.EXIT;
                 return;
             }
 
@@ -405,6 +414,7 @@ namespace CubePrinterForm
             if (arrParam.Count() < 4)
             {
                 MessageBox.Show("Data count is less than 4." + "\nData ---  " + strParam);
+                CurrentState = CubeState.EXIT;
                 return;
             }
 
@@ -701,8 +711,8 @@ namespace CubePrinterForm
                     FileDownloadThread = new Thread(myNorvirexFileTransfer.runNorvirexFileTransfer);
                     FileDownloadThread.Start();
                     
-                    // Wait until thread is running
-                    while (!FileDownloadThread.IsAlive);
+                    // Wait until thread has started
+                    while (FileDownloadThread.ThreadState == System.Threading.ThreadState.Unstarted);
 
                     // Put the main thread to sleep for 1 milisecond to
                     // allow the FileDownloadThread thread to do some work:
@@ -757,8 +767,8 @@ namespace CubePrinterForm
                     CubeITThread = new Thread(myCubeit.runNorvirexIT);                   
                     CubeITThread.Start();
                    
-                    // Wait until thread is running
-                    while (!CubeITThread.IsAlive);
+                    // Wait until thread has started
+                    while (CubeITThread.ThreadState == System.Threading.ThreadState.Unstarted);
 
                     // Put the main thread to sleep for 1 milisecond to
                     // allow the CubeITThread thread to do some work:
@@ -929,9 +939,9 @@ namespace CubePrinterForm
                     string cubefile = CubeFileNameWithPath;
                     // The .cube file sits next to the downloaded model and has the same base name,
                     // for example "Norvirex__yyyyMMddHHmmss.stl" becomes
-                    // "Norvirex__yyyyMMddHHmmss.cube". Only the part after the last '.' is replaced.
-                    // If the name has no '.', LastIndexOf returns -1 and Remove throws.
-                    cubefile = cubefile.Remove(cubefile.LastIndexOf('.')) + ".cube";
+                    // "Norvirex__yyyyMMddHHmmss.cube". Only the extension is replaced; a name without
+                    // one gets ".cube" added.
+                    cubefile = Path.ChangeExtension(cubefile, ".cube");
                     SendFile(cubefile);
                     
                     break;
@@ -949,7 +959,7 @@ namespace CubePrinterForm
                     {
                         CurrentState = CubeState.DISCOVERED;
                         string file = CubeFileNameWithPath;
-                        file = file.Remove(file.LastIndexOf('.')) + ".cube";
+                        file = Path.ChangeExtension(file, ".cube");
                         
                         if (File.Exists(file))
                         {

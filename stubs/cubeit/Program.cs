@@ -74,8 +74,8 @@ namespace Cubeit
                 return 1;
             }
 
-            // The build file sits beside the model, with the part after the last '.' replaced.
-            string cube = model.Remove(model.LastIndexOf('.')) + ".cube";
+            // The build file sits beside the model, with its extension replaced (or added).
+            string cube = Path.ChangeExtension(model, ".cube");
             File.WriteAllText(cube, "cubeit stand-in build file\n" +
                 "model: " + Path.GetFileName(model.Replace('\\', '/')) + "\n" +
                 "options: " + string.Join(" ", args.Skip(1)) + "\n" +

@@ -12,8 +12,9 @@ using Xunit;
 
 // Drives Form1 as Program.Main starts it, on a display (run under xvfb-run -a, with MONO_IOMAP=all).
 // Form1 reads Environment.GetCommandLineArgs() in its constructor; the runner's own arguments there
-// give "Data count is less than 4" and nothing else, so each test then hands its link to SplitArgs
-// before the first timer tick. Message boxes and the save dialog are answered by a timer.
+// give "Data count is less than 4" and stop the form, so each test puts it back in its first state and
+// hands its link to SplitArgs before the first timer tick. Message boxes and the save dialog are
+// answered by a timer.
 public class CubePrinterFormTests : IDisposable
 {
     static readonly string Here = Path.GetDirectoryName(typeof(CubePrinterFormTests).Assembly.Location);
@@ -53,10 +54,16 @@ public class CubePrinterFormTests : IDisposable
 
     string Label => Get<Label>(form, "label1").Text;
 
+    void SplitArgs(string[] args)
+    {
+        FieldInfo state = typeof(Form1).GetField("CurrentState", BindingFlags.NonPublic | BindingFlags.Instance);
+        state.SetValue(form, Enum.Parse(state.FieldType, "WEB_FILE_TRANSFER_SETUP"));
+        typeof(Form1).GetMethod("SplitArgs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { args });
+    }
+
     void Start(string link)
     {
-        typeof(Form1).GetMethod("SplitArgs", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(form, new object[] { new[] { "CubePrinterForm.exe", Uri.EscapeDataString(link) } });
+        SplitArgs(new[] { "CubePrinterForm.exe", Uri.EscapeDataString(link) });
         form.Show();
     }
 
@@ -178,14 +185,24 @@ public class CubePrinterFormTests : IDisposable
         File.Delete(Path.Combine(CubeDir, "part.stl"));
     }
 
-    [Fact]
-    public void Save_UnreadableModel_EndsAtPrepareError()
+    [Theory]
+    [InlineData("cubeit.exe")]
+    [InlineData("missing.exe")]
+    public void Save_UnreadableModelOrNoConverter_EndsAtPrepareError(string converter)
     {
         File.WriteAllText(Path.Combine(tmp, "model.stl"), "not a model");
         Start("norvirex:url=file://" + tmp + "/model.stl|raft=true|support=false|unit=millimeters|file_name=bad.stl");
         Pump("Cube not discovered", 15);
-        Click("saveButton");
-        Pump("Prepare Error");
+        File.Move(Path.Combine(Here, "cubeit.exe"), Path.Combine(Here, converter));
+        try
+        {
+            Click("saveButton");
+            Pump("Prepare Error");
+        }
+        finally
+        {
+            File.Move(Path.Combine(Here, converter), Path.Combine(Here, "cubeit.exe"));
+        }
         Assert.False(File.Exists(Path.Combine(CubeDir, "bad.stl")));
     }
 
@@ -194,14 +211,24 @@ public class CubePrinterFormTests : IDisposable
     [InlineData(new[] { "CubePrinterForm.exe", "norvirex%3Aurl%3Dfile%3A%2F%2F%2Fx.stl%7Craft%3Dtrue%7C%7Cunit%3Dinches" }, "Data count is less than 4.")]
     public void BadLink_ShowsMessage(string[] args, string message)
     {
-        typeof(Form1).GetMethod("SplitArgs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { args });
+        SplitArgs(args);
+        // and nothing follows: no download starts on the next ticks
+        DateTime end = DateTime.Now.AddSeconds(2);
+        while (DateTime.Now < end)
+        {
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
         Assert.StartsWith(message, messages.Single());
     }
 
-    [Fact]
-    public void UnreachableUrl_EndsAtDownloadError()
+    // An empty address fails outside the web request itself.
+    [Theory]
+    [InlineData("http://127.0.0.1:1/model.stl")]
+    [InlineData("")]
+    public void UnreachableOrEmptyUrl_EndsAtDownloadError(string url)
     {
-        Start("norvirex:url=http://127.0.0.1:1/model.stl|raft=true|support=false|unit=millimeters");
+        Start("norvirex:url=" + url + "|raft=true|support=false|unit=millimeters");
         Pump("Download Error", 10);
         Assert.StartsWith("Exception Message :", messages.Single());
     }
