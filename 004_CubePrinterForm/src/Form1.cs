@@ -592,10 +592,12 @@ namespace CubePrinterForm
 
                     case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorNoMemoryMedia:
                         DiagsLog.WriteLine("No Cube memory media");
+                        CurrentState = CubeState.FILE_TRANSFER_ERROR;
                         break;
 
                     case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorInsufficientStorageSpace:
                         DiagsLog.WriteLine("Insufficient storage space on the Cube memory media");
+                        CurrentState = CubeState.FILE_TRANSFER_ERROR;
                         break;
 
                     case CubeInterface.CubeInterface.CubeInterfaceStatusEvent.ErrorChecksumFail:
