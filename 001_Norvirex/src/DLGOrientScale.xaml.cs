@@ -638,9 +638,16 @@ namespace Norvirex
 
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
-            double val0 = Convert.ToDouble(TxtBxXVal.Text);
-            double val1 = Convert.ToDouble(TxtBxYVal.Text);
-            double val2 = Convert.ToDouble(TxtBxZVal.Text);
+            double val0, val1, val2;
+            // Text that is not a number applies nothing, and the boxes are set back from the stored
+            // values. A box the current mode hides keeps its last text, so X and Z are rewritten too.
+            if (!double.TryParse(TxtBxXVal.Text, out val0) || !double.TryParse(TxtBxYVal.Text, out val1) || !double.TryParse(TxtBxZVal.Text, out val2))
+            {
+                TxtBxXVal.Text = AngleX.ToString("F1");
+                TxtBxZVal.Text = AngleZ.ToString("F1");
+                UpdateKnobs();
+                return;
+            }
 
             if ((bool)rdBtnRotate.IsChecked)
             {
@@ -715,6 +722,13 @@ namespace Norvirex
             }
             else if ((bool)rdBtnScale.IsChecked)
             {
+                // A scale of 0 % or less would flatten or mirror the model and leave m_ScalePrev at
+                // zero; it is not applied, and the box shows the current scale again.
+                if (val1 <= 0)
+                {
+                    TxtBxYVal.Text = Scale.ToString("F1");
+                    return;
+                }
                 m_Scale = (-((val1 * 250.0 * (1.0 / 200.0)) - 125.0));
                 double deltaScale;
 
