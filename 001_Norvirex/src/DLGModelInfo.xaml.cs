@@ -38,7 +38,7 @@ namespace Norvirex
             dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             // One-second poll, because ArrayList raises no change events. The timer runs from
-            // construction onward, even while the window is hidden.
+            // construction until Close, even while the window is hidden.
             dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
             dispatcherTimer.Start();
         }
@@ -126,9 +126,10 @@ namespace Norvirex
             // Keeps the part after the last backslash. With no backslash LastIndexOf gives -1, so
             // +1 = 0 keeps the whole string.
             s = s.Substring(s.LastIndexOf("\\")+1);
-            // Drops the extension: "C:\parts\gear.stl" becomes "gear". A name with no '.' makes
-            // Remove throw.
-            s = s.Remove(s.LastIndexOf('.'));
+            // Drops the extension: "C:\parts\gear.stl" becomes "gear". A name with no '.' is kept
+            // whole.
+            if (s.LastIndexOf('.') >= 0)
+                s = s.Remove(s.LastIndexOf('.'));
             lblModelName.Content = s;
 
             // Triangle Count.
@@ -270,6 +271,8 @@ namespace Norvirex
         /// </summary>
         public void Close()
         {
+            // A closed window cannot be shown again, so its poll of the caller's list ends here.
+            dispatcherTimer.Stop();
             m_Close = true;
             base.Close();
         }
