@@ -42,10 +42,9 @@ namespace Norvirex
         private XCD m_Error;
         private String m_strError = "";
         /// <summary>
-        /// This is static, so it is shared by every _3DThread instance and holds the most recently
-        /// launched thread from any of them. Abort acts on this thread.
+        /// The thread this instance launched last. Abort acts on this thread.
         /// </summary>
-        private static System.Threading.Thread m_Thread;      //thread that runs the launched method
+        private System.Threading.Thread m_Thread;      //thread that runs the launched method
         private static DateTime m_startTime;                  //to compute operation time. For debugging prupose      
         
         public _3DThread(String Name)
