@@ -6,16 +6,13 @@ namespace Norvirex
     public class Platform
     {        
         /// <summary>
-        /// Replaces the text after the last dot with ABS.cube when type is 0 and with PLA.cube for
-        /// any other type. For example, "part.stl" with type 0 gives "partABS.cube". A name without
-        /// a dot makes LastIndexOf return -1, and Substring then throws
-        /// ArgumentOutOfRangeException.
+        /// Replaces the extension with ABS.cube when type is 0 and with PLA.cube for any other
+        /// type. For example, "part.stl" with type 0 gives "partABS.cube", and "part" gives the same.
         /// </summary>
         public string CubeFileMaterialName(string filename, int type)
         {
             string outfile = "";
-            int pos = filename.LastIndexOf(".");
-            outfile = filename.Substring(0, pos);
+            outfile = System.IO.Path.ChangeExtension(filename, null);
             if (type == 0)
                 outfile += "ABS.cube";
             else

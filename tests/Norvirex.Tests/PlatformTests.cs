@@ -63,7 +63,7 @@ public class PlatformTests
         AssertBox(p.WithWorkVolumeCenter, 3, 2.5f, 2);
     }
 
-    [Theory, InlineData("part.stl", 0, "partABS.cube"), InlineData("my.part.stl", 1, "my.partPLA.cube")]
+    [Theory, InlineData("part.stl", 0, "partABS.cube"), InlineData("my.part.stl", 1, "my.partPLA.cube"), InlineData("part", 0, "partABS.cube")]
     public void CubeFileMaterialName_ReplacesTheExtensionByTheMaterial(string name, int type, string expected)
     {
         Assert.Equal(expected, New(Units.MM).CubeFileMaterialName(name, type));
