@@ -325,7 +325,8 @@ namespace Norvirex
                 App.version = ClientVersion;
                 App.firmwareVersion = FirmwareVersion;
 
-                // Released only after config, licence and version lookups have completed.
+                // Released once config, licence and version lookups have completed (or by the
+                // catch below when setup stops part way).
                 ModelListLock.Release(1);
 
                 _autoResetEvent = new AutoResetEvent(false);
@@ -334,6 +335,14 @@ namespace Norvirex
             catch (System.Exception ex)
             {
                 string t = ex.Message;
+                // Setup stopped before its end (an odd-length licence key throws above): the
+                // model list lock and the read event are still made ready, or their waiters,
+                // the first draw among them, block for good.
+                if (_autoResetEvent == null && ModelListLock != null)
+                {
+                    ModelListLock.Release(1);
+                    _autoResetEvent = new AutoResetEvent(false);
+                }
             }
         }
 
