@@ -585,8 +585,10 @@ namespace Norvirex {
                     {
                         int sizeofplatformmodellist = platform.ModelList.Count;
                         // After a successful read, ReadSTL blocks on _autoResetEvent, so it
-                        // returns only once that event is signalled.
-                        ReadSTL(ref stlsStream, m, creationUnits);
+                        // returns only once that event is signalled. A failed read adds no model
+                        // and leaves the stream off the next body, so the rest are not read.
+                        if (!ReadSTL(ref stlsStream, m, creationUnits))
+                            break;
                         // Polls every 500 ms until the platform's model list has grown, so the
                         // next model is not read before this one is on the platform.
                         while (sizeofplatformmodellist == platform.ModelList.Count)
@@ -962,9 +964,10 @@ namespace Norvirex {
 
         /// <summary>
         /// Reads one binary STL from the stream's current position, then rescales it if the
-        /// creation file's units differ from the default units.
+        /// creation file's units differ from the default units. Returns false when the STL could
+        /// not be read.
         /// </summary>
-        private void ReadSTL(ref System.IO.MemoryStream stlsStream, Model model, Units units)
+        private bool ReadSTL(ref System.IO.MemoryStream stlsStream, Model model, Units units)
         {
             string temp = "";
             string status = model.ReadBinarySTL(ref stlsStream);
@@ -977,7 +980,7 @@ namespace Norvirex {
                 ClearProgress();
                 CloseProgressDlg();
                 EnblAllButtons();
-                return;
+                return false;
             }
             // Replaces the per-model units read from the file. When the units differ, the scale
             // set below also replaces the file's scale.
@@ -996,6 +999,7 @@ namespace Norvirex {
 
             // Blocks until _autoResetEvent is signalled.
             _autoResetEvent.WaitOne();
+            return true;
         }
     }
 }
