@@ -452,6 +452,8 @@ namespace Norvirex {
                             {
                                 string tempstring = System.IO.Path.GetFileNameWithoutExtension(xml_name);
                                 DisplayMessageBox(tempstring + "\r is already loaded"); 
+                                // Its STL body is still in the stream; null marks it to be skipped.
+                                newModels.Add(null);
                             }
                             else
                             {
@@ -579,11 +581,20 @@ namespace Norvirex {
                 }
                 if (proceed)
                 {
-                    // Models are read in file order from the shared stream, each ReadSTL consuming
-                    // one STL body.
+                    // Models are read in file order from the shared stream, each ReadSTL (or skip)
+                    // consuming one STL body.
                     foreach (Model m in newModels)
                     {
                         int sizeofplatformmodellist = platform.ModelList.Count;
+                        if (m == null)
+                        {
+                            // Step over a skipped model's body: 80-byte header, triangle count,
+                            // 50 bytes per triangle.
+                            stlsStream.Seek(80, System.IO.SeekOrigin.Current);
+                            stlsStream.Read(headerCount, 0, 4);
+                            stlsStream.Seek(BitConverter.ToUInt32(headerCount, 0) * 50L, System.IO.SeekOrigin.Current);
+                            continue;
+                        }
                         // After a successful read, ReadSTL blocks on _autoResetEvent, so it
                         // returns only once that event is signalled. A failed read adds no model
                         // and leaves the stream off the next body, so the rest are not read.
