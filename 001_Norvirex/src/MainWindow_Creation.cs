@@ -391,7 +391,9 @@ namespace Norvirex {
                             if (newModel == true)
                             {
                                 a = xmlreader.ReadString();
-                                scale = Convert.ToSingle(a);
+                                // The transforms are written as fixed dot text ("1.0", "0.0"), so
+                                // they are read in the invariant culture, not the user's.
+                                scale = Convert.ToSingle(a, System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         if ((xmlreader.IsStartElement() || (xmlreader.MoveToContent() == System.Xml.XmlNodeType.Element)) && xmlreader.Name == "translateX")
@@ -399,7 +401,7 @@ namespace Norvirex {
                             if (newModel == true)
                             {
                                 a = xmlreader.ReadString();
-                                translateX = Convert.ToSingle(a);
+                                translateX = Convert.ToSingle(a, System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         if ((xmlreader.IsStartElement() || (xmlreader.MoveToContent() == System.Xml.XmlNodeType.Element)) && xmlreader.Name == "translateY")
@@ -407,7 +409,7 @@ namespace Norvirex {
                             if (newModel == true)
                             {
                                 a = xmlreader.ReadString();
-                                translateY = Convert.ToSingle(a);
+                                translateY = Convert.ToSingle(a, System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         if ((xmlreader.IsStartElement() || (xmlreader.MoveToContent() == System.Xml.XmlNodeType.Element)) && xmlreader.Name == "rotateX")
@@ -415,7 +417,7 @@ namespace Norvirex {
                             if (newModel == true)
                             {
                                 a = xmlreader.ReadString();
-                                rotateX = Convert.ToSingle(a);
+                                rotateX = Convert.ToSingle(a, System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         if ((xmlreader.IsStartElement() || (xmlreader.MoveToContent() == System.Xml.XmlNodeType.Element)) && xmlreader.Name == "rotateY")
@@ -423,7 +425,7 @@ namespace Norvirex {
                             if (newModel == true)
                             {
                                 a = xmlreader.ReadString();
-                                rotateY = Convert.ToSingle(a);
+                                rotateY = Convert.ToSingle(a, System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         if ((xmlreader.IsStartElement() || (xmlreader.MoveToContent() == System.Xml.XmlNodeType.Element)) && xmlreader.Name == "rotateZ")
@@ -431,7 +433,7 @@ namespace Norvirex {
                             if (newModel == true)
                             {
                                 a = xmlreader.ReadString();
-                                rotateZ = Convert.ToSingle(a);
+                                rotateZ = Convert.ToSingle(a, System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         // On the Model end tag the collected values become one model. Duplicates
