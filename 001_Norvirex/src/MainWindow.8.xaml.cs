@@ -258,7 +258,18 @@ namespace Norvirex
 
 	        m_CurrentModelName = System.IO.Path.GetFileNameWithoutExtension(fileName);
 
-	        LoadCubeFile(fileName, ref minutes, ref material, ref numberOfVertices, ref minX, ref minY, ref minZ, ref maxX, ref maxY, ref maxZ);
+	        int loadResult = LoadCubeFile(fileName, ref minutes, ref material, ref numberOfVertices, ref minX, ref minY, ref minZ, ref maxX, ref maxY, ref maxZ);
+
+            // A non-zero result is a failed load (0 is success, as for the other native calls),
+            // and the values it gave back do not count.
+            if (loadResult != 0)
+            {
+                DisplayMessageBox("Failed reading cube file:\r\"" + m_CurrentModelName + "\"");
+                ClearProgress();
+                CloseProgressDlg();
+                EnblAllButtons();
+                return;
+            }
 
             // each vertex holds four 4-byte values; the count must fit a single buffer
             if (numberOfVertices < 0 || numberOfVertices > int.MaxValue / (4 * 4))
