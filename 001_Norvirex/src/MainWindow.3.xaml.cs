@@ -179,6 +179,9 @@ namespace Norvirex
                 // Compute amount of rotation by assuing theta is small
                 // We then go from the normalized distance to radians
                 lenv1 = (float)Math.Sqrt(vd[0] * vd[0] + vd[1] * vd[1] + vd[2] * vd[2]) / (2.0f * rad);
+                // A fast drag can put the points more than 2·rad apart; past 1 Asin gives NaN.
+                if (lenv1 > 1.0f)
+                    lenv1 = 1.0f;
                 // The chord between the two trackball points divided by 2r is sin(θ/2), so θ =
                 // 2·asin, converted to degrees. For example, a chord equal to rad gives asin(0.5)
                 // = 30°, so the angle is 60° before the ×5 gain.
