@@ -617,16 +617,16 @@ namespace Norvirex
             // Flush OpenGL
             gl.Flush();
             gl.Finish();
-            // This runs at most once. Both strings must parse as System.Version or the constructor
-            // throws.
+            // This runs at most once. A remote version that does not parse as System.Version is
+            // not offered.
             if (checkClientVersion == true)
             {
 
                 if (ClientVersionLatest.Length > 0)
                 {
-                    Version remoteVersion = new System.Version(ClientVersionLatest);
+                    Version remoteVersion;
                     Version localVersion = new System.Version(ClientVersion);
-                    if (remoteVersion > localVersion)
+                    if (Version.TryParse(ClientVersionLatest, out remoteVersion) && remoteVersion > localVersion)
                     {
                         DisplayMessageBox("Version: " + ClientVersionLatest + " is available on Norvirex.com");
                     }
