@@ -440,10 +440,10 @@ namespace Norvirex
                     ValidStrArray[0] = "verify";
                     ValidStrArray[1] = model.ModelWorkName;      // name of file to be verified
                     ValidStrArray[2] = model.ModelWorkName;
-                    // The result name inserts "_v" before the first '.', so "part.stl" becomes
-                    // "part_v.stl" and "my.part.stl" becomes "my_v.part.stl". The name must
-                    // contain a '.', because Insert throws when given index -1.
-                    ValidStrArray[2] = ValidStrArray[2].Insert(ValidStrArray[2].IndexOf("."), "_v");                 // result file
+                    // The result name inserts "_v" before the last '.', so "part.stl" becomes
+                    // "part_v.stl" and "C:\my.dir\part.stl" becomes "C:\my.dir\part_v.stl". The
+                    // name must contain a '.', because Insert throws when given index -1.
+                    ValidStrArray[2] = ValidStrArray[2].Insert(ValidStrArray[2].LastIndexOf("."), "_v");                 // result file
                     ValidStrArray[3] = "-vmf";
 
                     verify(4, ValidStrArray);
@@ -479,7 +479,7 @@ namespace Norvirex
                 verifiedSTLname = model.ModelWorkName;
 
                 // This builds the same "_v" name that Verify passes to verify as the result file.
-                verifiedSTLname = verifiedSTLname.Insert(verifiedSTLname.IndexOf("."), "_v");
+                verifiedSTLname = verifiedSTLname.Insert(verifiedSTLname.LastIndexOf("."), "_v");
 
                 fileInfo = new FileInfo(verifiedSTLname);
                 // The model is only replaced when a result file exists. After the swap, its names
