@@ -644,73 +644,63 @@ namespace Norvirex {
                 m_ProgressART = 0;
                 try
                 {
-                    try
+                    // write header
+                    stlsStream.Write(model.m_header, 0, 80);
+                    totalSize += 80;
+                    tempArray = BitConverter.GetBytes(model.m_NumberOfTriangles);
+                    stlsStream.Write(tempArray, 0, 4);
+                    totalSize += 4;
+                    // Calculate normals and send triangles to stl file
+                    for (int counter = 0; counter < model.m_NumberOfTriangles; counter++)
                     {
-                        // write header
-                        stlsStream.Write(model.m_header, 0, 80);
-                        totalSize += 80;
-                        tempArray = BitConverter.GetBytes(model.m_NumberOfTriangles);
-                        stlsStream.Write(tempArray, 0, 4);
-                        totalSize += 4;
-                        // Calculate normals and send triangles to stl file
-                        for (int counter = 0; counter < model.m_NumberOfTriangles; counter++)
+                        T = new Triangle(model.m_Triangles[counter]);
+                        for (int i = 0; i < 3; i++)
                         {
-                            T = new Triangle(model.m_Triangles[counter]);
-                            for (int i = 0; i < 3; i++)
-                            {
-                                tempvertices[0] = T.Vertices[i].x;
-                                tempvertices[1] = T.Vertices[i].y;
-                                tempvertices[2] = T.Vertices[i].z;
-                                // Coordinates are saved after the model's current matrix is
-                                // applied, so the file holds the placed geometry. This is why
-                                // xmlwriter_creation writes identity transforms.
-                                model.CurrentMatrix.GetTransformedVertex(tempvertices, unrotatedvertices);
-                                T.Vertices[i].x = unrotatedvertices[0];
-                                T.Vertices[i].y = unrotatedvertices[1];
-                                T.Vertices[i].z = unrotatedvertices[2];
-                            }
-                            // The normal is recomputed from the transformed vertices.
-                            T.normal = T.find_normal();
-                            tempArray = BitConverter.GetBytes(T.normal.x);
-                            stlsStream.Write(tempArray, 0, 4);
-                            tempArray = BitConverter.GetBytes(T.normal.y);
-                            stlsStream.Write(tempArray, 0, 4);
-                            tempArray = BitConverter.GetBytes(T.normal.z);
-                            stlsStream.Write(tempArray, 0, 4);
-                            for (int counter2 = 0; counter2 < 3; counter2++)
-                            {
-                                tempArray = BitConverter.GetBytes(T.Vertices[counter2].x);
-                                stlsStream.Write(tempArray, 0, 4);
-                                tempArray = BitConverter.GetBytes(T.Vertices[counter2].y);
-                                stlsStream.Write(tempArray, 0, 4);
-                                tempArray = BitConverter.GetBytes(T.Vertices[counter2].z);
-                                stlsStream.Write(tempArray, 0, 4);
-                            }
-                            tempArray = BitConverter.GetBytes(T.attribute);
-                            stlsStream.Write(tempArray, 0, 2);
-                            // Each triangle takes 12 bytes of normal, 36 bytes of vertices and 2
-                            // bytes of attribute, for 50 in all. Only the first 2 bytes of the
-                            // attribute's BitConverter form are written.
-                            totalSize += 50;
-                            // Per-model progress runs from 0 toward 100 and is reset for each
-                            // model.
-                            m_ProgressART = ((double)counter / model.m_NumberOfTriangles) * 100;
+                            tempvertices[0] = T.Vertices[i].x;
+                            tempvertices[1] = T.Vertices[i].y;
+                            tempvertices[2] = T.Vertices[i].z;
+                            // Coordinates are saved after the model's current matrix is
+                            // applied, so the file holds the placed geometry. This is why
+                            // xmlwriter_creation writes identity transforms.
+                            model.CurrentMatrix.GetTransformedVertex(tempvertices, unrotatedvertices);
+                            T.Vertices[i].x = unrotatedvertices[0];
+                            T.Vertices[i].y = unrotatedvertices[1];
+                            T.Vertices[i].z = unrotatedvertices[2];
                         }
-                    }
-                    catch (Exception e)
-                    {
-                        // Once the stream is closed, every later model's writes throw as well, and
-                        // err stays 1.
-                        stlsStream.Close();
-                        err = 1;
+                        // The normal is recomputed from the transformed vertices.
+                        T.normal = T.find_normal();
+                        tempArray = BitConverter.GetBytes(T.normal.x);
+                        stlsStream.Write(tempArray, 0, 4);
+                        tempArray = BitConverter.GetBytes(T.normal.y);
+                        stlsStream.Write(tempArray, 0, 4);
+                        tempArray = BitConverter.GetBytes(T.normal.z);
+                        stlsStream.Write(tempArray, 0, 4);
+                        for (int counter2 = 0; counter2 < 3; counter2++)
+                        {
+                            tempArray = BitConverter.GetBytes(T.Vertices[counter2].x);
+                            stlsStream.Write(tempArray, 0, 4);
+                            tempArray = BitConverter.GetBytes(T.Vertices[counter2].y);
+                            stlsStream.Write(tempArray, 0, 4);
+                            tempArray = BitConverter.GetBytes(T.Vertices[counter2].z);
+                            stlsStream.Write(tempArray, 0, 4);
+                        }
+                        tempArray = BitConverter.GetBytes(T.attribute);
+                        stlsStream.Write(tempArray, 0, 2);
+                        // Each triangle takes 12 bytes of normal, 36 bytes of vertices and 2
+                        // bytes of attribute, for 50 in all. Only the first 2 bytes of the
+                        // attribute's BitConverter form are written.
+                        totalSize += 50;
+                        // Per-model progress runs from 0 toward 100 and is reset for each
+                        // model.
+                        m_ProgressART = ((double)counter / model.m_NumberOfTriangles) * 100;
                     }
                 }
-                finally
+                catch (Exception e)
                 {
-                    // Runs whether or not writing succeeded, so the modified flags are cleared
-                    // either way.
-                    model.ModifiedExtentState = false;
-                    model.ModifiedState = false;
+                    // Once the stream is closed, every later model's writes throw as well, and
+                    // err stays 1.
+                    stlsStream.Close();
+                    err = 1;
                 }
             
             }
@@ -740,6 +730,12 @@ namespace Norvirex {
                 {
                     sw.Write(xx, 0, totalSize);
                     sw.Close();
+                }
+                // The models count as saved only once the file is written.
+                foreach (Model model in platform.ModelList)
+                {
+                    model.ModifiedExtentState = false;
+                    model.ModifiedState = false;
                 }
             }
             return err;
