@@ -392,7 +392,8 @@ namespace Norvirex {
                         if (string.Compare(extension, ".creation", true) == 0) {
                             m_Progress = PROGRESS.WriteCreation;
                             m_CurrentModelName = m_UICallback_STLFileName;
-                            WriteCreation(m_UICallback_STLFileName);
+                            if (WriteCreation(m_UICallback_STLFileName) != 0)
+                                DisplayMessageBox("Failed saving creation file:\r\"" + System.IO.Path.GetFileName(m_CurrentModelName) + "\"");
                             break;
                         }
                         else if ((model.CreationFile == false) && (model.GetDRMCount() == 0)) {

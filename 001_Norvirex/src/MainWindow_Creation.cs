@@ -625,7 +625,7 @@ namespace Norvirex {
         /// Writes a .creation file: a 4-byte XML length, the XML, then per model an 80-byte header,
         /// a 4-byte triangle count and 50 bytes per triangle. The result is zero-padded to a
         /// multiple of 8 and enciphered as a whole. Returns 0 on success and 1 if any model failed,
-        /// in which case the file is not written.
+        /// in which case the file is not written, or if the file could not be written.
         /// </summary>
         public int WriteCreation(string filename)
         {
@@ -725,17 +725,26 @@ namespace Norvirex {
                 // totalSize counts every byte written to the stream, so it equals the array length
                 // here.
                 BlowfishEncrypt.Encipher(xx, totalSize);
-                // FileMode.Create replaces any existing file of that name.
-                using (sw = new System.IO.BinaryWriter(System.IO.File.Open(filename, System.IO.FileMode.Create)))
+                try
                 {
-                    sw.Write(xx, 0, totalSize);
-                    sw.Close();
+                    // FileMode.Create replaces any existing file of that name.
+                    using (sw = new System.IO.BinaryWriter(System.IO.File.Open(filename, System.IO.FileMode.Create)))
+                    {
+                        sw.Write(xx, 0, totalSize);
+                        sw.Close();
+                    }
+                    // The models count as saved only once the file is written.
+                    foreach (Model model in platform.ModelList)
+                    {
+                        model.ModifiedExtentState = false;
+                        model.ModifiedState = false;
+                    }
                 }
-                // The models count as saved only once the file is written.
-                foreach (Model model in platform.ModelList)
+                catch (Exception)
                 {
-                    model.ModifiedExtentState = false;
-                    model.ModifiedState = false;
+                    // A locked or read-only file or a full disk: this runs on the background
+                    // worker, where an escaping exception would end the program.
+                    err = 1;
                 }
             }
             return err;
