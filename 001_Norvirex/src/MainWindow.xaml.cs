@@ -409,6 +409,7 @@ namespace Norvirex
 			
 			int BUFFER_SIZE = 16384;
 			MemoryStream mem = new MemoryStream();
+			GCHandle gch = new GCHandle();
 
 			m_ProgressART = 0;
 			try
@@ -431,7 +432,7 @@ namespace Norvirex
                 // The array is pinned so the address given to native code cannot move during the
                 // call. Pinning starts after ToArray, so the pinned array is the one whose address
                 // is passed.
-                GCHandle gch = GCHandle.Alloc(myArray, GCHandleType.Pinned);
+                gch = GCHandle.Alloc(myArray, GCHandleType.Pinned);
                 IntPtr pByteArray = gch.AddrOfPinnedObject();
 
                 SaveEncryptFile(model.ModelWorkName, pByteArray, myArray.Length, BlowFishCSharp.Blowfish.UnScrambleKey(keyString));
@@ -573,7 +574,9 @@ namespace Norvirex
 				catch (Exception e)
 			{
 				// On failure the writer and stream are closed here, because the normal close after
-				// the try is skipped by the return.
+				// the try is skipped by the return; a handle still pinned is freed too.
+				if (gch.IsAllocated)
+					gch.Free();
 				if (bw != null)
 					bw.Close();
 				mem.Close();
