@@ -583,18 +583,14 @@ namespace Norvirex
 				mem.Dispose();
 				return e.Message;
 			}
-			finally
-			{
-				// Runs on failure as well as success, so the model is marked unmodified even when
-				// writing stopped part way.
-				model.ModifiedExtentState = false;
-				model.ModifiedState = false;
-			}
 			bw.Close();
 			
 
 			mem.Close();
 			mem.Dispose();
+			// Only a file written to the end marks the model unmodified.
+			model.ModifiedExtentState = false;
+			model.ModifiedState = false;
 			return "OK";
 	
 		}
