@@ -450,11 +450,14 @@ namespace Norvirex {
                 dlg.FileName = DefaultFileName;
                 dlg.DefaultExt = ".stl";
                 dlg.Filter = "STL File (.stl)|*.stl|Creation Files (*.creation)|*.creation";
-                m_UICallback_FileDlgStatus = dlg.ShowDialog();
-                if ((m_UICallback_FileDlgStatus != null) && (m_UICallback_FileDlgStatus == true))
+                // The name is stored before the status, because the save thread reads the name as
+                // soon as the status is set.
+                Nullable<bool> status = dlg.ShowDialog();
+                if ((status != null) && (status == true))
                 {
                     m_UICallback_STLFileName = dlg.FileName;
                 }
+                m_UICallback_FileDlgStatus = status;
             }
         }
 
