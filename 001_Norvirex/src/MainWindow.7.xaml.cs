@@ -628,6 +628,8 @@ namespace Norvirex
             catch (Exception e)
             {
                 string errtxt = e.Message;
+                CloseProgressDlg();
+                DisplayMessageBox("Firmware updated error:\r" + errtxt);
             }
         }
 
