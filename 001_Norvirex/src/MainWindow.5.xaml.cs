@@ -146,10 +146,10 @@ namespace Norvirex {
                         ClearProgress();
                         m_CurrentModelName = model.ModelName;
                         // Strips the folder and the extension, for example "C:\parts\gear.stl"
-                        // becomes "gear". The name must contain a '.', or Remove gets -1 and
-                        // throws.
+                        // becomes "gear". A name with no '.' is kept whole.
                         m_CurrentModelName = m_CurrentModelName.Substring(m_CurrentModelName.LastIndexOf("\\") + 1);
-                        m_CurrentModelName = m_CurrentModelName.Remove(m_CurrentModelName.LastIndexOf('.'));
+                        if (m_CurrentModelName.LastIndexOf('.') >= 0)
+                            m_CurrentModelName = m_CurrentModelName.Remove(m_CurrentModelName.LastIndexOf('.'));
 
                         // Order matters: _GenerateDefaults reads model.ODFFileName, which this
                         // ctl2odf step produces from the CTL file. In UpdateProgress each stage
