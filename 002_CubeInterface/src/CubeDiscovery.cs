@@ -67,10 +67,10 @@ namespace CubeInterface
             u.BeginReceive(new AsyncCallback(ReceiveCallback), u);
         }
 
-        bool ContainsIP(List<DiscoveredCube> discoveredCubes2, IPAddress ipAddress)
+        bool ContainsIP(List<DiscoveredCube> discoveredCubes, IPAddress ipAddress)
         {
             bool res = false;
-            foreach (DiscoveredCube d in discoveredCubes2)
+            foreach (DiscoveredCube d in discoveredCubes)
             {
                 if (d.IPAddress.Equals(ipAddress))
                 {

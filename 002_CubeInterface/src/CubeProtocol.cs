@@ -113,7 +113,7 @@ namespace CubeInterface
             this.buildFilePath = buildFilePath;
             FileInfo fileInfo = new FileInfo(buildFilePath);
             cubeProtocolState = CubeProtocolState.SendBuildFileSize;
-            SendBuldFileSize(fileInfo.Length);
+            SendBuildFileSize(fileInfo.Length);
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace CubeInterface
                 }
                 else if (b == msgStart)
                 {
-                    rxBuf[0] = msgStart;
+                    rxBuf[msgIdxStart] = msgStart;
                     rxBufIdx = 1;
                 }
                 // Resets at 100 bytes so the next write stays inside rxBuf.
@@ -163,8 +163,7 @@ namespace CubeInterface
 
         private bool WaitForMessageComplete(int timeout)
         {
-            bool res = false;
-            res = _autoResetEvent.WaitOne(timeout);
+            bool res = _autoResetEvent.WaitOne(timeout);
             m_AutoResetWait = 0;
             return res;
         }
@@ -177,7 +176,7 @@ namespace CubeInterface
         {
             if (rxBuf[msgIdxType] == msgResponse)
             {
-                MessageResponseCode messageResponseCode = (MessageResponseCode)(rxBuf[2] - '0');
+                MessageResponseCode messageResponseCode = (MessageResponseCode)(rxBuf[msgIdxPayload] - '0');
                 DiagsLog.WriteLine("< Response: " + messageResponseCode);
                 // Each Ok response sends the next step; any other code is reported through
                 // OnCubeResponse and returns to Idle.
@@ -189,7 +188,7 @@ namespace CubeInterface
                         if (messageResponseCode == MessageResponseCode.Ok)
                         {
                             cubeProtocolState = CubeProtocolState.SendBuildFileName;
-                            SendBuldFileName(buildFilePath.Substring(buildFilePath.LastIndexOf('\\') + 1));
+                            SendBuildFileName(buildFilePath.Substring(buildFilePath.LastIndexOf('\\') + 1));
                         }
                         else
                         {
@@ -230,7 +229,7 @@ namespace CubeInterface
                         {
                             ushort s = CalculateChecksum();
                             cubeProtocolState = CubeProtocolState.SendBuildFileCheckSum;
-                            SendBuldFileChecksum(s);
+                            SendBuildFileChecksum(s);
                         }
                         else
                         {
@@ -254,11 +253,11 @@ namespace CubeInterface
                             OnBuildFileSendComplete();
                         break;
                     case CubeProtocolState.SendGetMaterial:
-                        materialType = (rxBuf[2] - '0');
+                        materialType = (rxBuf[msgIdxPayload] - '0');
                         cubeProtocolState = CubeProtocolState.Idle;
                         break;
                     case CubeProtocolState.SendGetCubeType:
-                        cubeType = (rxBuf[2] - '0');
+                        cubeType = (rxBuf[msgIdxPayload] - '0');
                         cubeProtocolState = CubeProtocolState.Idle;
                         break;
                 }
@@ -313,13 +312,13 @@ namespace CubeInterface
         /// The size travels as decimal ASCII digits, e.g. 1234 bytes is sent as FF 'S' '1' '2' '3'
         /// '4' 00.
         /// </summary>
-        private void SendBuldFileSize(long buildFileLength)
+        private void SendBuildFileSize(long buildFileLength)
         {
             char[] fileLenStr = buildFileLength.ToString().ToCharArray();
             byte[] TxBuf = new byte[fileLenStr.Length + 3];
             byte TxBufIdx = 0;
             TxBuf[TxBufIdx++] = msgStart;
-            TxBuf[TxBufIdx++] = msgFileSize; ;
+            TxBuf[TxBufIdx++] = msgFileSize;
             foreach (char c in fileLenStr)
                 TxBuf[TxBufIdx++] = (byte)c;
             TxBuf[TxBufIdx++] = msgEnd;
@@ -336,7 +335,7 @@ namespace CubeInterface
             byte[] TxBuf = new byte[3];
             byte TxBufIdx = 0;
             TxBuf[TxBufIdx++] = msgStart;
-            TxBuf[TxBufIdx++] = msgCubeType; ;
+            TxBuf[TxBufIdx++] = msgCubeType;
             TxBuf[TxBufIdx++] = msgEnd;
             DiagsLog.WriteLine("> Cube type");
             cubeProtocolState = CubeProtocolState.SendGetCubeType;
@@ -366,14 +365,14 @@ namespace CubeInterface
                 type = 0;
         }
 
-        private void SendBuldFileName(string buildFileName)
+        private void SendBuildFileName(string buildFileName)
         {
             char[] fileNameChr = buildFileName.ToCharArray();
             // Each char is cast to one byte, so only characters below 256 survive intact.
             byte[] TxBuf = new byte[fileNameChr.Length + 3];
             byte TxBufIdx = 0;
             TxBuf[TxBufIdx++] = msgStart;
-            TxBuf[TxBufIdx++] = msgFileName; ;
+            TxBuf[TxBufIdx++] = msgFileName;
             foreach (char c in fileNameChr)
                 TxBuf[TxBufIdx++] = (byte)c;
             TxBuf[TxBufIdx++] = msgEnd;
@@ -454,14 +453,14 @@ namespace CubeInterface
             cubeSocketClient.Write(TxBuf, TxBuf.Length);
         }
 
-        private void SendBuldFileChecksum(ushort buildFileChecksum)
+        private void SendBuildFileChecksum(ushort buildFileChecksum)
         {
             // Sent as four uppercase hex digits, e.g. 0x0403 becomes "0403".
             char[] fileCheckSumChr = buildFileChecksum.ToString("X4").ToCharArray();
             byte[] TxBuf = new byte[7];
             byte TxBufIdx = 0;
             TxBuf[TxBufIdx++] = msgStart;
-            TxBuf[TxBufIdx++] = msgFileChecksum; ;
+            TxBuf[TxBufIdx++] = msgFileChecksum;
             TxBuf[TxBufIdx++] = (byte)fileCheckSumChr[0];
             TxBuf[TxBufIdx++] = (byte)fileCheckSumChr[1];
             TxBuf[TxBufIdx++] = (byte)fileCheckSumChr[2];

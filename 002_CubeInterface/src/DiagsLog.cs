@@ -16,7 +16,7 @@ namespace CubeInterface
 
         private static string logPath = null;
         private static StreamWriter sw = null;
-        private static object diagnosticsLofFileLock = new object();
+        private static object diagnosticsLogFileLock = new object();
 
         public static void WriteLine(string logMessage)
         {
@@ -52,13 +52,15 @@ namespace CubeInterface
             if (DateTime.Now.Month < 10)
                 date.Append("0");
             date.Append(DateTime.Now.Month.ToString());
-            if (DateTime.Now.Day < 10) date.Append("0"); date.Append(DateTime.Now.Day.ToString());
+            if (DateTime.Now.Day < 10)
+                date.Append("0");
+            date.Append(DateTime.Now.Day.ToString());
 
             string msg = DateTime.Now.ToString() + " " + logMessage;
 
             // Serialises writers across threads, since the file is opened, appended and closed on
             // every call.
-            lock (diagnosticsLofFileLock)
+            lock (diagnosticsLogFileLock)
             {
                 try
                 {

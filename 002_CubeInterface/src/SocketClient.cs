@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using CubeInterface;
 
 namespace CubeInterface
 {
@@ -63,7 +62,7 @@ namespace CubeInterface
 			this.socketClientId = socketClientId;
 		}
 
-		internal bool Connect1(string hostIP, int hostPort)
+		internal bool ConnectBlocking(string hostIP, int hostPort)
 		{
 			bool connected = false;
 			if(myNetworkStream != null &&
@@ -251,7 +250,7 @@ namespace CubeInterface
 					// read next data
 					asyncCallbackData.Buffer = new byte[RxBufSize];
 					myNetworkStream.BeginRead(asyncCallbackData.Buffer, 0, RxBufSize, new AsyncCallback(ReadCallback), asyncCallbackData);
-					bytesReceived += (uint) bytesRead;;
+					bytesReceived += (uint) bytesRead;
 				}
 				else
 				{
