@@ -22,7 +22,7 @@ namespace Norvirex
             string Path;
 
             System.IO.MemoryStream output = new System.IO.MemoryStream();
-            System.IO.MemoryStream CryptoStream = new System.IO.MemoryStream();
+            System.IO.MemoryStream paddedStream = new System.IO.MemoryStream();
             byte[] Key1 = Encoding.ASCII.GetBytes(Blowfish.UnScrambleKey(""));
             Blowfish encryption = new Blowfish(Key1);
             try
@@ -38,27 +38,27 @@ namespace Norvirex
                 Byte[] bytes = output.ToArray();
                 TextWriter.Close();
 
-                CryptoStream.Write(bytes, 0, bytes.Length);
+                paddedStream.Write(bytes, 0, bytes.Length);
                 int padding = bytes.Length & 0x7;
                 byte[] pad = new byte[1];
                 pad[0] = 0;
                 if (padding > 0)
                 {
                     for (int i=0;i<(8-padding);i++)
-                        CryptoStream.Write(pad, 0, 1);
+                        paddedStream.Write(pad, 0, 1);
                     padding = 8 - padding;
                 }
 
-                bytes = CryptoStream.ToArray();
-                CryptoStream.Close();
+                bytes = paddedStream.ToArray();
+                paddedStream.Close();
                 encryption.Encipher(bytes, bytes.Length);
 
-                byte[] size = BitConverter.GetBytes(padding);
+                byte[] paddingBytes = BitConverter.GetBytes(padding);
 
                 using (BinaryWriter stream = new BinaryWriter(File.Open(Path, FileMode.Create)))
                 {
                     stream.Write(bytes, 0, bytes.Length);
-                    stream.Write(size, 0, 4);
+                    stream.Write(paddingBytes, 0, 4);
                     stream.Close();
                 }
 
@@ -103,14 +103,14 @@ namespace Norvirex
                         index += read;
                         toRead -= read;
                     }
-                    byte[] fileSize = new byte[4];
-                    Stream.Read(fileSize, 0, 4);
-                    int size = BitConverter.ToInt32(fileSize, 0);
+                    byte[] paddingBytes = new byte[4];
+                    Stream.Read(paddingBytes, 0, 4);
+                    int padding = BitConverter.ToInt32(paddingBytes, 0);
                     Stream.Close();          
 
                     decryption.Decipher(bytes, bytes.Length);
                     
-                    output.Write(bytes, 0, bytes.Length-size);                    
+                    output.Write(bytes, 0, bytes.Length-padding);                    
                     output.Seek(0, SeekOrigin.Begin);
                     TextReader = new StreamReader(output, Encoding.UTF8);
                     XmlReaderSettings settings = new XmlReaderSettings();
@@ -122,7 +122,7 @@ namespace Norvirex
                 finally
                 {
                     if (Stream != null)
-                        ((IDisposable)Stream).Dispose();
+                        Stream.Dispose();
                 }
             }
             catch (Exception e)

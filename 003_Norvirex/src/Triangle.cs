@@ -61,14 +61,14 @@ public struct Triangle
         // Edges run from corner 2 to corners 0 and 1, so the normal's sign follows the corner
         // order. Swapping two corners flips it.
         Vertex ab = Vertices[0] - Vertices[2], ac = Vertices[1] - Vertices[2];
-        Vertex normal = cross(ab, ac);
+        Vertex faceNormal = cross(ab, ac);
         // A degenerate triangle (collinear or repeated corners) gives length 0, so the components
         // come out NaN instead of throwing.
-        float length = normal.length();
-        normal.x = normal.x / length;
-        normal.y = normal.y / length;
-        normal.z = normal.z / length;
-        return normal;
+        float length = faceNormal.length();
+        faceNormal.x = faceNormal.x / length;
+        faceNormal.y = faceNormal.y / length;
+        faceNormal.z = faceNormal.z / length;
+        return faceNormal;
 
     }
 
