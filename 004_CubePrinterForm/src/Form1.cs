@@ -145,7 +145,7 @@ namespace CubePrinterForm
         {
 
             
-            private string CreatinFile;
+            private string CreationFile;
             private ProcessStartInfo start;
             private AutoResetEvent autoEvent;
             private bool Raft = false;
@@ -164,13 +164,13 @@ namespace CubePrinterForm
                 this.Units = units;
                 this.Raft = raft;
                 this.Supports = supports;
-                CreatinFile = creationFileName;
+                CreationFile = creationFileName;
                 autoEvent = EventDone;
 
                 // Any quotes already in the path are removed and the whole path is wrapped in one
                 // pair, so a path with spaces reaches cubeit as a single argument. Example: C:\a
                 // b\x.stl with raft and defaults gives "C:\a b\x.stl" -r -cube2 -strong -pla.
-                args = '"' + CreatinFile.Replace("\"", "") + '"';
+                args = '"' + CreationFile.Replace("\"", "") + '"';
 
 
                 // Only 0 selects inches. Any other value builds in millimetres by leaving the flag
@@ -291,13 +291,13 @@ namespace CubePrinterForm
             public int exitCode = 1;
             public string errorString = "";
             private string SavedCubeFileName = "";
-            private string DownloadFileNameWithPath = "";
+            private string BuiltCubeFileNameWithPath = "";
             
             public NorvirexSaveFile(string sourceFileName, string cubeFileName, AutoResetEvent EventDone)
             {
                 // Path of the .cube file built next to the download, made by swapping the
                 // extension, or adding one to a name without it.
-                DownloadFileNameWithPath = Path.ChangeExtension(sourceFileName, ".cube"); 
+                BuiltCubeFileNameWithPath = Path.ChangeExtension(sourceFileName, ".cube"); 
                 CubeFileName = cubeFileName;
                 autoEvent = EventDone;
 
@@ -307,22 +307,21 @@ namespace CubePrinterForm
             public void SaveCubeFile()
             {
 
-                    SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-                    saveFileDialog1.InitialDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                    SaveFileDialog saveFileDialog = new SaveFileDialog();
+                    saveFileDialog.InitialDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-                    string file = CubeFileName;
-                    file = Path.ChangeExtension(file, ".cube");
+                    string file = Path.ChangeExtension(CubeFileName, ".cube");
 
-                    saveFileDialog1.FileName = file;
-                    saveFileDialog1.Filter = "Cube Files (*.cube)|*.cube";
-                    saveFileDialog1.FilterIndex = 2;
+                    saveFileDialog.FileName = file;
+                    saveFileDialog.Filter = "Cube Files (*.cube)|*.cube";
+                    saveFileDialog.FilterIndex = 2;
                     
                     
-                    saveFileDialog1.RestoreDirectory = true;
+                    saveFileDialog.RestoreDirectory = true;
 
-                    if (saveFileDialog1.ShowDialog() == DialogResult.OK)
+                    if (saveFileDialog.ShowDialog() == DialogResult.OK)
                     {
-                        SavedCubeFileName = saveFileDialog1.FileName;
+                        SavedCubeFileName = saveFileDialog.FileName;
                         if (File.Exists(SavedCubeFileName))
                         {
                             // File.Move does not overwrite, so an existing target is removed
@@ -330,7 +329,7 @@ namespace CubePrinterForm
                             File.Delete(SavedCubeFileName);
                         }
 
-                        File.Move(DownloadFileNameWithPath, SavedCubeFileName);
+                        File.Move(BuiltCubeFileNameWithPath, SavedCubeFileName);
                         exitCode = 0;
                     }
                     else
@@ -380,11 +379,11 @@ namespace CubePrinterForm
             return file;
         }
 
-        public string GenerateFileName(string context)
+        public string GenerateFileName(string prefix)
         {
             // Example: "Norvirex_" gives "Norvirex__" plus a 14-digit yyyyMMddHHmmss stamp plus
             // ".stl". The double underscore comes from the extra "_" added here.
-            return context + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".stl";
+            return prefix + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".stl";
             
         }
 
@@ -418,7 +417,6 @@ namespace CubePrinterForm
                 return;
             }
 
-            StringBuilder lstRows = new StringBuilder();
             
 
             // Remove string norvirex: from cube file url
@@ -513,9 +511,9 @@ namespace CubePrinterForm
 
 
             // The program refuses to start while a process named "Cube" is running.
-            Process[] cube = Process.GetProcessesByName("Cube");
+            Process[] cubeProcesses = Process.GetProcessesByName("Cube");
 
-            if (cube.Count() > 0)
+            if (cubeProcesses.Count() > 0)
             {
                 MessageBox.Show("Application Cube Software running\r" +
                     "Please exit Cube Software.");
@@ -626,12 +624,12 @@ namespace CubePrinterForm
             foreach (DiscoveredCube discoveredCube in cubeDiscovery.DiscoveredCubes)
             {
                 cubeName = discoveredCube.IPAddress.ToString() + "\n" + discoveredCube.FriendlyName;
-                ListViewItem i = new ListViewItem();
-                i.ImageIndex = 0;
+                ListViewItem item = new ListViewItem();
+                item.ImageIndex = 0;
 
 
-                i.Text = cubeName;
-                listView1.Items.Add(i);
+                item.Text = cubeName;
+                listView1.Items.Add(item);
 
 
 
@@ -675,8 +673,6 @@ namespace CubePrinterForm
 
         private void cubeInterface_OnBuildFileSendComplete()
         {
-            string fileNameToTransfer = CubeFileName;
-            fileNameToTransfer = fileNameToTransfer.Substring((fileNameToTransfer.LastIndexOf("\\") + 1));
 
             DiagsLog.WriteLine("Sending build file complete");
             // FileSendError decides whether the transfer ends as complete or as an error.
@@ -704,8 +700,6 @@ namespace CubePrinterForm
                     label1.Text = "Downloading...";
 
 
-                    string cubePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Cube";
-                    cubePath = cubePath + @"\" + CreationFileOnly;
 
                     // The download runs on its own thread. WEB_FILE_TRANSFERING then polls
                     // exitCode on each tick.
@@ -938,12 +932,11 @@ namespace CubePrinterForm
                    
 
                     delay = 0;
-                    string cubefile = CubeFileNameWithPath;
                     // The .cube file sits next to the downloaded model and has the same base name,
                     // for example "Norvirex__yyyyMMddHHmmss.stl" becomes
                     // "Norvirex__yyyyMMddHHmmss.cube". Only the extension is replaced; a name without
                     // one gets ".cube" added.
-                    cubefile = Path.ChangeExtension(cubefile, ".cube");
+                    string cubefile = Path.ChangeExtension(CubeFileNameWithPath, ".cube");
                     SendFile(cubefile);
                     
                     break;
@@ -960,8 +953,7 @@ namespace CubePrinterForm
                     if (delay > 20)
                     {
                         CurrentState = CubeState.DISCOVERED;
-                        string file = CubeFileNameWithPath;
-                        file = Path.ChangeExtension(file, ".cube");
+                        string file = Path.ChangeExtension(CubeFileNameWithPath, ".cube");
                         
                         if (File.Exists(file))
                         {
