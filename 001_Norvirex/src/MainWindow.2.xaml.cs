@@ -495,7 +495,7 @@ namespace Norvirex
                 string str = CubeFileName;
                 str = str.Substring(str.LastIndexOf("\\") + 1);
                 double progress = (double)(percent);
-                SetProgrs(progress, "Sending File to Printer\r\"" + str + "\"");
+                SetProgress(progress, "Sending File to Printer\r\"" + str + "\"");
 
             }
         }
@@ -520,7 +520,7 @@ namespace Norvirex
                 Height = 800.0;
             }
 
-            UpdateDlgPositons();
+            UpdateDlgPositions();
         }
 
         /************ OPEN GL ************/

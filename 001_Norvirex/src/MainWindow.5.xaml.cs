@@ -264,7 +264,7 @@ namespace Norvirex {
                         m_CurrentModelName = aModel.ModelName;
                         m_CurrentModelName = m_CurrentModelName.Substring(m_CurrentModelName.LastIndexOf("\\") + 1);
                         m_CurrentModelName = m_CurrentModelName.Remove(m_CurrentModelName.LastIndexOf('.'));
-                        SetProgrs(0.0, "Preparing\r\"" + m_CurrentModelName + "\"");
+                        SetProgress(0.0, "Preparing\r\"" + m_CurrentModelName + "\"");
 
                         // Every model, including generated supports, is re-stamped with the
                         // current mode's layer thickness before slicing.
@@ -306,11 +306,11 @@ namespace Norvirex {
                         while (getCurrentLayerAPI() < TotalLayersToBeProcessed - 1)
                         {
                             percentComplete = (float)getCurrentLayerAPI() / (float)TotalLayersToBeProcessed * 100.0f;
-                            SetProgrs(percentComplete, "Preparing\r\"" + m_CurrentModelName + "\"");
+                            SetProgress(percentComplete, "Preparing\r\"" + m_CurrentModelName + "\"");
                             System.Threading.Thread.Sleep(1000);
                         }
                         waitForSliceToComplete(0);
-                        SetProgrs(100.0, "Preparing\r\"" + m_CurrentModelName + "\"");
+                        SetProgress(100.0, "Preparing\r\"" + m_CurrentModelName + "\"");
 
                         // Hollow maps to the low hatch and SemiSolid to the high hatch; anything
                         // else, such as SemiHollow, falls through to the medium hatch.
@@ -388,7 +388,7 @@ namespace Norvirex {
                     foreach (String DRM in listDRMKeyValues)
                         AddDRM(DRM);
 
-                    SetProgrs(0.0, "Creating Cube Print File\r\"" + modelStr + "\"");
+                    SetProgress(0.0, "Creating Cube Print File\r\"" + modelStr + "\"");
                     // Units for the whole build file come from the first model, so ModelList must
                     // not be empty here.
                     Model m = (Model)platform.ModelList[0];
@@ -406,7 +406,7 @@ namespace Norvirex {
                     CreateCubeFile(CubeFileName, m_Config.global.BuildExtentX, m_Config.global.BuildExtentY, (int)m.ModelUnits,
                         LicenseKeyEnabled, materialabs, model);
 
-                    SetProgrs(100.0, "Creating Cube Print File\r\"" + modelStr + "\"");
+                    SetProgress(100.0, "Creating Cube Print File\r\"" + modelStr + "\"");
                 }
 
                 //----------------------------------------------
@@ -536,7 +536,7 @@ namespace Norvirex {
             ClearGenDefaultsProgress();
             ClearVerifyProgress();
 
-            SetProgrs(0.0, "");
+            SetProgress(0.0, "");
 
         }
         /// <summary>
@@ -556,7 +556,7 @@ namespace Norvirex {
                 // Two equal halves, for example ctl2odf at 100 and GenerateDefaults at 40 give
                 // 100*0.5 + 40*0.5 = 70.
                 p = GetCtl2odfProgress() * 0.5 + GetGenDefaultsProgress() * 0.5;
-                SetProgrs(p, "Generating Supports\r\"" + m_CurrentModelName + "\"");
+                SetProgress(p, "Generating Supports\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.Verify)
             {
@@ -564,12 +564,12 @@ namespace Norvirex {
 
                 String name = m_CurrentModelName;
                 name = name.Substring(name.LastIndexOf("\\") + 1);
-                SetProgrs(p, "Fix\r\"" + name + "\"");
+                SetProgress(p, "Fix\r\"" + name + "\"");
             }
             else if (m_Progress == PROGRESS.ReadCube)
             {
                 p = GetCubeProgress();
-                SetProgrs(p, "Reading Cube File\r\"" + m_CurrentModelName + "\"");
+                SetProgress(p, "Reading Cube File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.ReadCreation)
             {
@@ -578,7 +578,7 @@ namespace Norvirex {
                     p = m_CurrentModel.Progress;
                 else
                     p = 0.0;
-                SetProgrs(p, "Reading Creation File\r\"" + m_CurrentModelName + "\"");
+                SetProgress(p, "Reading Creation File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.WriteCreation)
             {
@@ -586,7 +586,7 @@ namespace Norvirex {
                     p = m_ProgressART;
                 else
                     p = 0.0;
-                SetProgrs(p, "Saving Creation File\r\"" + m_CurrentModelName + "\"");
+                SetProgress(p, "Saving Creation File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.WriteSTL)
             {
@@ -594,7 +594,7 @@ namespace Norvirex {
                     p = m_CurrentModel.Progress;
                 else
                     p = 0.0;
-                SetProgrs(p, "Writing File\r\"" + m_CurrentModelName + "\"");
+                SetProgress(p, "Writing File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.ReadSTL)
             {
@@ -602,7 +602,7 @@ namespace Norvirex {
                     p = m_CurrentModel.Progress;
                 else
                     p = 0.0;
-                SetProgrs(p, "Reading File\r\"" + m_CurrentModelName + "\"");
+                SetProgress(p, "Reading File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.LinkCube)
             {
@@ -611,7 +611,7 @@ namespace Norvirex {
                 // Progress is time-based, not measured. Each tick adds 250 / MaxLinkTime * 100.
                 // With MaxLinkTime 10000 that is 2.5 per tick, or 40 ticks to reach 100, and the
                 // value is not capped.
-                SetProgrs(m_CubeLinkProgress, "Connecting to Cube");
+                SetProgress(m_CubeLinkProgress, "Connecting to Cube");
             }
         }
         /// <summary>
@@ -619,7 +619,7 @@ namespace Norvirex {
         /// once, so the dialog updates later, in posting order. With no dialog open the values are
         /// dropped.
         /// </summary>
-        private void SetProgrs(double Value, String Task)
+        private void SetProgress(double Value, String Task)
         {
             // No. 9 see http://msdn.microsoft.com/en-us/library/system.windows.threading.dispatcher.checkaccess(v=vs.90).aspx
             // Instead of using CheckAccess, you can use VerifyAccess. Your code does not 
@@ -639,9 +639,9 @@ namespace Norvirex {
             }
             else
             {
-                // The queued call re-enters SetProgrs on the dispatcher thread, where CheckAccess
+                // The queued call re-enters SetProgress on the dispatcher thread, where CheckAccess
                 // is true and the first branch runs.
-                DELEGATE_VoidDoubleString Mydel = new DELEGATE_VoidDoubleString(SetProgrs);
+                DELEGATE_VoidDoubleString Mydel = new DELEGATE_VoidDoubleString(SetProgress);
                 // Always use BeginInvoke only. May result in poor performance if you use Invoke.
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, Mydel, Value, Task);
             }
@@ -650,8 +650,8 @@ namespace Norvirex {
         //No.9 Use void instead of Public bool because no return value is being obtained
         private void CloseProgressDlg()
         {
-            // Marshals to the UI thread like SetProgrs. Nulling m_DLGProgress makes later
-            // SetProgrs calls no-ops until a new dialog is made.
+            // Marshals to the UI thread like SetProgress. Nulling m_DLGProgress makes later
+            // SetProgress calls no-ops until a new dialog is made.
             if (this.Dispatcher.CheckAccess())
             {
                 if (m_DLGProgress != null)

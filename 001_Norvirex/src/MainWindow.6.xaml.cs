@@ -1141,7 +1141,7 @@ namespace Norvirex
         {
             // The tool dialogs are repositioned whenever the main window moves, is maximized or is
             // resized.
-            UpdateDlgPositons();
+            UpdateDlgPositions();
         }
 
 
@@ -1212,7 +1212,7 @@ namespace Norvirex
                 this.WindowState = System.Windows.WindowState.Normal;
             }
 
-            UpdateDlgPositons();
+            UpdateDlgPositions();
 
         }
 
@@ -1255,7 +1255,7 @@ namespace Norvirex
             this.Height = newheight;
             this.Width = newwidth;
             
-            UpdateDlgPositons();
+            UpdateDlgPositions();
 
         }
 

@@ -26,7 +26,7 @@ namespace Norvirex
     /// </summary>
     public partial class MainWindow : Window
     {   
-        private void UpdateDlgPositons()
+        private void UpdateDlgPositions()
         {
             double x;            
             double middleOfWindow = Top + MainGrid.RowDefinitions[0].ActualHeight + MainGrid.RowDefinitions[1].ActualHeight * 0.5;
@@ -458,7 +458,7 @@ namespace Norvirex
             BootLoader.ProgramVerify();            
             while ((progress = BootLoader.GetProgress()) < 4)
             {
-                SetProgrs((double)(progress / 4.0) * 100, "Updating Firmware");
+                SetProgress((double)(progress / 4.0) * 100, "Updating Firmware");
                 Thread.Sleep(500);
             }
 			CloseProgressDlg();
@@ -599,7 +599,7 @@ namespace Norvirex
                     m_DLGProgress.Show();
                     
 
-                    SetProgrs(0.0, "Updating Firmware");
+                    SetProgress(0.0, "Updating Firmware");
                     b = BootLoader.DetectBootloader();
                     if (b == true)
                     {                        
