@@ -491,7 +491,7 @@ namespace Norvirex {
                                 tempmodel.HatchRetraction = hatch_retraction;
                                 tempmodel.FillRetraction = fill_retraction;
                                 tempmodel.FillSpacing = fill_spacing;
-                                tempmodel.FillMinium = fill_minimum_length;
+                                tempmodel.FillMinimum = fill_minimum_length;
                                 tempmodel.Scale = scale;
                                 tempmodel.RotateX = rotateX;
                                 tempmodel.RotateY = rotateY;

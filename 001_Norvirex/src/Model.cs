@@ -78,7 +78,7 @@ namespace Norvirex
         public float HatchRetraction = 0.0f;
         public float FillRetraction = 0.0f;
         public float FillSpacing = 0.0f;
-        public float FillMinium = 0.0f;
+        public float FillMinimum = 0.0f;
         public float FillDownSpacing = 0.0f;
         public float FillDownAngle = 0.0f;
 
@@ -577,7 +577,7 @@ namespace Norvirex
                     sw.WriteLine("hatch_retraction=" + HatchRetraction.ToString(ci));
                     sw.WriteLine("fill_retraction=" + FillRetraction.ToString(ci));
                     sw.WriteLine("fill_spacing=" + FillSpacing.ToString(ci));
-                    sw.WriteLine("fill_minimum=" + FillMinium.ToString(ci));
+                    sw.WriteLine("fill_minimum=" + FillMinimum.ToString(ci));
                     sw.WriteLine("fill_down_spacing=" + FillDownSpacing.ToString(ci));
                     sw.WriteLine("fill_down_angle=" + FillDownAngle.ToString(ci));
                 }
