@@ -713,7 +713,7 @@ namespace Norvirex
             catch
             {
                 return false;
-            };
+            }
             return true;
         }
 
@@ -756,9 +756,9 @@ namespace Norvirex
                         fileBytesToRead -= n;
                     }
 
-                    byte[] newFileBytes= new byte[4];
-                    fs.Read(newFileBytes, 0, 4);
-                    int nPad = BitConverter.ToInt32(newFileBytes, 0);
+                    byte[] nPadBytes= new byte[4];
+                    fs.Read(nPadBytes, 0, 4);
+                    int nPad = BitConverter.ToInt32(nPadBytes, 0);
 
                     fs.Close();
 
@@ -785,9 +785,7 @@ namespace Norvirex
         public static String GetAssemblyPath()
         {
             
-            String path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\Cube";
-            
-            return path;
+            return System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\Cube";
 
         }
     }

@@ -11,8 +11,7 @@ namespace Norvirex
         /// </summary>
         public string CubeFileMaterialName(string filename, int type)
         {
-            string outfile = "";
-            outfile = System.IO.Path.ChangeExtension(filename, null);
+            string outfile = System.IO.Path.ChangeExtension(filename, null);
             if (type == 0)
                 outfile += "ABS.cube";
             else
@@ -28,17 +27,17 @@ namespace Norvirex
         public float[] PlatformExtents { get { return m_PlatformExtents; } }
         public float UnitFactor
         {
-        	get { return UNIT_FACTOR; }
-        	set { UNIT_FACTOR = value; }
+        	get { return m_UnitFactor; }
+        	set { m_UnitFactor = value; }
         }
         /// <summary>
         /// Config build extents are treated as inches: MM multiplies them by 25.4, and any other
         /// unit uses 1. For example, BuildExtentX 10 gives 254 in MM. The minimum is the origin, so
         /// each center is half the extent.
         /// </summary>
-        public void SetWorkingVolume(Units value)
+        public void SetWorkingVolume(Units units)
         {
-            if (value == Units.MM)
+            if (units == Units.MM)
             {
                 UnitFactor = IN_MM;
             }
@@ -79,7 +78,7 @@ namespace Norvirex
         public float[] m_AllPartsMax= new float[3];
 
         public float IN_MM = 25.4f;                  //Conversion factor for inches to milimeters.        
-        private float UNIT_FACTOR = 1.0f;              //unit for measurement
+        private float m_UnitFactor = 1.0f;              //unit for measurement
         public ArrayList ModelList = new ArrayList(); // List of Model's added to the workspace.
         public ArrayList NumbersList = new ArrayList(); // List of CorrectionNumber sets from the file.
        

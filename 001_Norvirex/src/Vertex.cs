@@ -19,7 +19,7 @@ namespace Norvirex
         /// </summary>
         public float length()
         {
-            return (float)Math.Sqrt((double)(x * x + y * y + z * z));
+            return (float)Math.Sqrt(x * x + y * y + z * z);
         }
 
         public static Vertex operator -(Vertex lpt, Vertex rpt)
