@@ -35,7 +35,7 @@ namespace Norvirex
                     break;
             }
 
-            txbTitle2.Text = App.version;
+            txbTitle.Text = App.version;
         }
 
         public MessageBoxResult _ShowDialog(Window owner, string message, double fontSize = 12, double x = 0, double y = 0)

@@ -189,20 +189,20 @@ namespace Norvirex
 			// while m_Config is null, so this order lets them update CurrentPrintMode and the
 			// title status.
 			m_Config = Config_;
-			double MainW;
-			double MainH = Win.Top + 
+			double X;
+			double Y = Win.Top + 
 				Win.MainGrid.RowDefinitions[0].ActualHeight +
 				Win.MainGrid.RowDefinitions[1].ActualHeight +
 				Win.MainGrid.RowDefinitions[2].ActualHeight +
 				Win.MainGrid.RowDefinitions[3].ActualHeight*0.5;
-            MainW = Win.Left + Win.MainGrid.ColumnDefinitions[0].ActualWidth;
-			this.Left = MainW + 
+            X = Win.Left + Win.MainGrid.ColumnDefinitions[0].ActualWidth;
+			this.Left = X + 
 				Win.MainGrid.ColumnDefinitions[1].ActualWidth*0.5 + 
 				Win.btnPrintOptions.ActualWidth +
 				-140;
 			// 380 matches the window Height, so the panel's bottom edge sits halfway down main
 			// grid row 3.
-			this.Top = MainH + -380.0;
+			this.Top = Y + -380.0;
             // A Checked handler fires only when a radio changes to checked. Re-showing with a
             // radio that is already checked runs no handler.
             switch (m_Config.global.Material)

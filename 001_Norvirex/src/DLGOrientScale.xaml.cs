@@ -79,21 +79,17 @@ namespace Norvirex
         {
             get 
             {
-                double temp;
                 // Converts the knob's pixel offset to platform units. The knob travels ±125 px
                 // over m_SliderRange (250), which covers plus or minus half the extent. Screen Y
                 // grows downward, so the sign flips. With extent 120, an offset of -50 px gives
                 // 24.
-                temp = (-m_TransltX * (PlatformExtents[0] / m_SliderRange));
-                return temp;
+                return (-m_TransltX * (PlatformExtents[0] / m_SliderRange));
             }
             set
             {
-                double temp;
-                temp = PlatformExtents[0];
                 // Inverse of the getter. Expects SetExtents to have stored a nonzero extent; with
                 // 0 the division gives an infinite or NaN offset.
-                m_TransltX = (-(m_SliderRange / (double)temp) * value);
+                m_TransltX = (-(m_SliderRange / PlatformExtents[0]) * value);
                 UpdateKnobs();
                 if ((bool)rdBtnTranslate.IsChecked)
                 {
@@ -105,15 +101,11 @@ namespace Norvirex
         {
             get 
             {
-                double temp;
-                temp = PlatformExtents[1];
-                return (-m_TransltY) * (temp / (double)m_SliderRange);
+                return (-m_TransltY) * (PlatformExtents[1] / m_SliderRange);
             }
             set
             {
-                double temp;
-                temp = PlatformExtents[1];
-                m_TransltY = (-(m_SliderRange / (double)temp) * value);
+                m_TransltY = (-(m_SliderRange / PlatformExtents[1]) * value);
                 UpdateKnobs();
                 if ((bool)rdBtnTranslate.IsChecked)
                 {
@@ -213,8 +205,8 @@ namespace Norvirex
 
         double m_Scale = 0;
 
-        ArrayList m_TranslLablesX = new ArrayList();
-        ArrayList m_TranslLablesY = new ArrayList();
+        ArrayList m_TranslLabelsX = new ArrayList();
+        ArrayList m_TranslLabelsY = new ArrayList();
         /// <summary>
         /// Scale last sent to ApplySize, starting at 100 %.
         /// </summary>
@@ -250,8 +242,8 @@ namespace Norvirex
             m_AngleZ = 0;
             m_TransltX = 0;
             m_TransltY = 0;
-            m_TranslLablesX.Clear();
-            m_TranslLablesY.Clear();
+            m_TranslLabelsX.Clear();
+            m_TranslLabelsY.Clear();
             m_Scale = 0;
             m_ScalePrev = m_ScaleRange;
             UpdateKnobs();
@@ -290,16 +282,14 @@ namespace Norvirex
 
         private void ThumbX_DragDelta(object sender, DragDeltaEventArgs e)
         {
-            double deltaVertical;
             double deltaHorizontal;
             double angle;
 
-            deltaVertical = e.VerticalChange;
             deltaHorizontal = e.HorizontalChange;
             // Only horizontal movement turns the dial; each delta becomes atan(dx / thumb height).
             // The thumb is 76 px high (120 minus two 22 px margins), so a 10 px drag adds about
             // 7.5 degrees.
-            angle = (double)(Math.Atan(deltaHorizontal / ThumbX.ActualHeight)*180/Math.PI);
+            angle = Math.Atan(deltaHorizontal / ThumbX.ActualHeight)*180/Math.PI;
 
             if ((bool)rdBtnRotate.IsChecked)
             {
@@ -307,7 +297,7 @@ namespace Norvirex
                 // C# % keeps the sign of the dividend, so the stored angle stays within (-360,
                 // 360) and may be negative.
                 m_AngleX = m_AngleX % 360;
-                DialX.RenderTransform = new RotateTransform(m_AngleX); ;
+                DialX.RenderTransform = new RotateTransform(m_AngleX);
                 ((MainWindow)Owner).ApplyRotate(angle,0,0);
                 if (m_dispatcherTimer.IsEnabled == false)
                 {
@@ -320,20 +310,18 @@ namespace Norvirex
 
         private void ThumbY_DragDelta(object sender, DragDeltaEventArgs e)
         {
-            double deltaVertical;
             double deltaHorizontal;
             double angle;
 
-            deltaVertical = e.VerticalChange;
             deltaHorizontal = e.HorizontalChange;
-            angle = (double)(Math.Atan(deltaHorizontal / ThumbY.ActualHeight) * 180 / Math.PI);
+            angle = Math.Atan(deltaHorizontal / ThumbY.ActualHeight) * 180 / Math.PI;
 
 
             if ((bool)rdBtnRotate.IsChecked)
             {
                 m_AngleY += angle;
                 m_AngleY = m_AngleY % 360;
-                DialY.RenderTransform = new RotateTransform(m_AngleY); ;
+                DialY.RenderTransform = new RotateTransform(m_AngleY);
                 ((MainWindow)Owner).ApplyRotate(0, angle, 0);
                 if (m_dispatcherTimer.IsEnabled == false)
                 {
@@ -344,13 +332,11 @@ namespace Norvirex
 
         private void ThumbZ_DragDelta(object sender, DragDeltaEventArgs e)
         {
-            double deltaVertical;
             double deltaHorizontal;
             double angle;
 
-            deltaVertical = e.VerticalChange;
             deltaHorizontal = e.HorizontalChange;
-            angle = (double)(Math.Atan(deltaHorizontal / ThumbZ.ActualHeight) * 180 / Math.PI);
+            angle = Math.Atan(deltaHorizontal / ThumbZ.ActualHeight) * 180 / Math.PI;
 
 
             if ((bool)rdBtnRotate.IsChecked)
@@ -358,7 +344,7 @@ namespace Norvirex
                 m_AngleZ += angle;
                 m_AngleZ = m_AngleZ % 360;
 
-                DialZ.RenderTransform = new RotateTransform(m_AngleZ); ;
+                DialZ.RenderTransform = new RotateTransform(m_AngleZ);
                 ((MainWindow)Owner).ApplyRotate(0, 0, angle);
                 if (m_dispatcherTimer.IsEnabled == false)
                 {
@@ -367,7 +353,7 @@ namespace Norvirex
             }
         }
 
-        private void UpdateScaleLabels(   ArrayList Lables,
+        private void UpdateScaleLabels(   ArrayList Labels,
                                             double PlatformExtent,
                                              Label lblP5, Label lblP4, Label lblP3, Label lblP2, Label lblP1, Label lbl0,
                                              Label lblN1, Label lblN2, Label lblN3, Label lblN4, Label lblN5)
@@ -379,34 +365,34 @@ namespace Norvirex
                 // Eleven labels 25 px apart span the ±125 px travel, so each step is a fifth of
                 // half the extent. Extent 120 gives 60, 48, ... down to -60.
                 step = PlatformExtent / 2.0 / m_TranslateRange;
-                lblP5.Content = ((Double)(step * 5)).ToString("F0");
-                lblP4.Content = ((Double)(step * 4)).ToString("F0");
-                lblP3.Content = ((Double)(step * 3)).ToString("F0");
-                lblP2.Content = ((Double)(step * 2)).ToString("F0");
-                lblP1.Content = ((Double)(step * 1)).ToString("F0");
+                lblP5.Content = (step * 5).ToString("F0");
+                lblP4.Content = (step * 4).ToString("F0");
+                lblP3.Content = (step * 3).ToString("F0");
+                lblP2.Content = (step * 2).ToString("F0");
+                lblP1.Content = (step * 1).ToString("F0");
                 lbl0.Content = "0";
-                lblN1.Content = ((Double)(step * -1)).ToString("F0");
-                lblN2.Content = ((Double)(step * -2)).ToString("F0");
-                lblN3.Content = ((Double)(step * -3)).ToString("F0");
-                lblN4.Content = ((Double)(step * -4)).ToString("F0");
-                lblN5.Content = ((Double)(step * -5)).ToString("F0");
+                lblN1.Content = (step * -1).ToString("F0");
+                lblN2.Content = (step * -2).ToString("F0");
+                lblN3.Content = (step * -3).ToString("F0");
+                lblN4.Content = (step * -4).ToString("F0");
+                lblN5.Content = (step * -5).ToString("F0");
             }
             else if ((bool)rdBtnScale.IsChecked)
             {
                 // 25 px per tick at 0.8 % per px is 20 %, so the labels read 200 down to 0 with
                 // 100 at the centre.
                 step = 20;
-                lblP5.Content = ((Double)((step * 5) + m_ScaleRange)).ToString("F0");
-                lblP4.Content = ((Double)((step * 4) + m_ScaleRange)).ToString("F0");
-                lblP3.Content = ((Double)((step * 3) + m_ScaleRange)).ToString("F0");
-                lblP2.Content = ((Double)((step * 2) + m_ScaleRange)).ToString("F0");
-                lblP1.Content = ((Double)((step * 1) + m_ScaleRange)).ToString("F0");
-                lbl0.Content = ((Double)m_ScaleRange).ToString("F0");
-                lblN1.Content = ((Double)((step * -1) + m_ScaleRange)).ToString("F0");
-                lblN2.Content = ((Double)((step * -2) + m_ScaleRange)).ToString("F0");
-                lblN3.Content = ((Double)((step * -3) + m_ScaleRange)).ToString("F0");
-                lblN4.Content = ((Double)((step * -4) + m_ScaleRange)).ToString("F0");
-                lblN5.Content = ((Double)((step * -5) + m_ScaleRange)).ToString("F0");
+                lblP5.Content = ((step * 5) + m_ScaleRange).ToString("F0");
+                lblP4.Content = ((step * 4) + m_ScaleRange).ToString("F0");
+                lblP3.Content = ((step * 3) + m_ScaleRange).ToString("F0");
+                lblP2.Content = ((step * 2) + m_ScaleRange).ToString("F0");
+                lblP1.Content = ((step * 1) + m_ScaleRange).ToString("F0");
+                lbl0.Content = m_ScaleRange.ToString("F0");
+                lblN1.Content = ((step * -1) + m_ScaleRange).ToString("F0");
+                lblN2.Content = ((step * -2) + m_ScaleRange).ToString("F0");
+                lblN3.Content = ((step * -3) + m_ScaleRange).ToString("F0");
+                lblN4.Content = ((step * -4) + m_ScaleRange).ToString("F0");
+                lblN5.Content = ((step * -5) + m_ScaleRange).ToString("F0");
             }
 
         }
@@ -481,7 +467,7 @@ namespace Norvirex
                 m.Top = 59;
                 lblX.Margin = m;
                 KnobX.Visibility = Visibility.Visible;
-                DialX.RenderTransform = new RotateTransform(m_AngleX); ;
+                DialX.RenderTransform = new RotateTransform(m_AngleX);
                 lblX0.Content = "0";
                 lblX45.Content = "45";
                 lblX90.Content = "90";
@@ -497,7 +483,7 @@ namespace Norvirex
                 m.Top = 189;
                 lblY.Margin = m;
                 KnobY.Visibility = Visibility.Visible;
-                DialY.RenderTransform = new RotateTransform(m_AngleY); ;
+                DialY.RenderTransform = new RotateTransform(m_AngleY);
                 lblY0.Content = "0";
                 lblY45.Content = "45";
                 lblY90.Content = "90";
@@ -509,7 +495,7 @@ namespace Norvirex
 
                 lblZ.Visibility = Visibility.Visible;
                 KnobZ.Visibility = Visibility.Visible;
-                DialZ.RenderTransform = new RotateTransform(m_AngleZ); ;
+                DialZ.RenderTransform = new RotateTransform(m_AngleZ);
                 lblZ0.Content = "0";
                 lblZ45.Content = "45";
                 lblZ90.Content = "90";
@@ -638,10 +624,10 @@ namespace Norvirex
 
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
-            double val0, val1, val2;
+            double valX, valY, valZ;
             // Text that is not a number applies nothing, and the boxes are set back from the stored
             // values. A box the current mode hides keeps its last text, so X and Z are rewritten too.
-            if (!double.TryParse(TxtBxXVal.Text, out val0) || !double.TryParse(TxtBxYVal.Text, out val1) || !double.TryParse(TxtBxZVal.Text, out val2))
+            if (!double.TryParse(TxtBxXVal.Text, out valX) || !double.TryParse(TxtBxYVal.Text, out valY) || !double.TryParse(TxtBxZVal.Text, out valZ))
             {
                 TxtBxXVal.Text = AngleX.ToString("F1");
                 TxtBxZVal.Text = AngleZ.ToString("F1");
@@ -653,19 +639,19 @@ namespace Norvirex
             {
                 // Only the first out-of-range axis is reported and reset. Nothing is applied until
                 // all three pass.
-                if (val0 > 360 || val0 < -360)
+                if (valX > 360 || valX < -360)
                 {
                     DLGMessageBox msg = new DLGMessageBox(MessageBoxButton.OK);
                     msg._ShowDialog((MainWindow)Owner, "The X Rotation value must be within +/-360 degrees", 12);
                     TxtBxXVal.Text = AngleX.ToString("F1");
                 }
-                else if (val1 > 360 || val1 < -360)
+                else if (valY > 360 || valY < -360)
                 {
                     DLGMessageBox msg = new DLGMessageBox(MessageBoxButton.OK);
                     msg._ShowDialog((MainWindow)Owner, "The Y Rotation value must be within +/-360 degrees", 12);
                     TxtBxYVal.Text = AngleY.ToString("F1");
                 }
-                else if (val2 > 360 || val2 < -360)
+                else if (valZ > 360 || valZ < -360)
                 {
                     DLGMessageBox msg = new DLGMessageBox(MessageBoxButton.OK);
                     msg._ShowDialog((MainWindow)Owner, "The Z Rotation value must be within +/-360 degrees", 12);
@@ -676,28 +662,28 @@ namespace Norvirex
                     // Deltas must be taken before the fields below are overwritten, because
                     // AngleX, AngleY and AngleZ read them. Going from 30 to 90 degrees,
                     // ApplyRotate gets 60.
-                    double deltaAngleX = val0 - AngleX;
-                    double deltaAngleY = val1 - AngleY;
-                    double deltaAngleZ = val2 - AngleZ;
+                    double deltaAngleX = valX - AngleX;
+                    double deltaAngleY = valY - AngleY;
+                    double deltaAngleZ = valZ - AngleZ;
 
-                    m_AngleX = (double)val0;
-                    m_AngleY = (double)val1;
-                    m_AngleZ = (double)val2;
+                    m_AngleX = valX;
+                    m_AngleY = valY;
+                    m_AngleZ = valZ;
 
                     UpdateKnobs();
-                    ((MainWindow)Owner).ApplyRotate((double)deltaAngleX, (double)deltaAngleY, (double)deltaAngleZ);
+                    ((MainWindow)Owner).ApplyRotate(deltaAngleX, deltaAngleY, deltaAngleZ);
                     ((MainWindow)Owner).UpdateExtents();
                 }
             }
             else if ((bool)rdBtnTranslate.IsChecked)
             {
-                if (val0 > 70 || val0 < -70)
+                if (valX > 70 || valX < -70)
                 {
                     DLGMessageBox msg = new DLGMessageBox(MessageBoxButton.OK);
                     msg._ShowDialog((MainWindow)Owner, "The X Tranlation value must be within +/-60 mm", 12);
                     TxtBxXVal.Text = TranslationX.ToString("F1");
                 }
-                else if (val1 > 70 || val1 < -70)
+                else if (valY > 70 || valY < -70)
                 {
                     DLGMessageBox msg = new DLGMessageBox(MessageBoxButton.OK);
                     msg._ShowDialog((MainWindow)Owner, "The Y Tranlation value must be within +/-60 mm", 12);
@@ -707,14 +693,14 @@ namespace Norvirex
                 {
                     // Taken before m_TransltX and m_TransltY change, since the Translation getters
                     // read them. ApplyMove receives a displacement, not a position.
-                    double deltaX = val0 - TranslationX;
-                    double deltaY = val1 - TranslationY;
+                    double deltaX = valX - TranslationX;
+                    double deltaY = valY - TranslationY;
 
                     double temp;
                     temp = PlatformExtents[0];
-                    m_TransltX = (-(m_SliderRange / (double)temp) * val0);
+                    m_TransltX = (-(m_SliderRange / temp) * valX);
                     temp = PlatformExtents[1];
-                    m_TransltY = (-(m_SliderRange / (double)temp) * val1);
+                    m_TransltY = (-(m_SliderRange / temp) * valY);
 
                     UpdateKnobs();
                     ((MainWindow)Owner).ApplyMove(deltaX, deltaY);
@@ -724,12 +710,12 @@ namespace Norvirex
             {
                 // A scale of 0 % or less would flatten or mirror the model and leave m_ScalePrev at
                 // zero; it is not applied, and the box shows the current scale again.
-                if (val1 <= 0)
+                if (valY <= 0)
                 {
                     TxtBxYVal.Text = Scale.ToString("F1");
                     return;
                 }
-                m_Scale = (-((val1 * 250.0 * (1.0 / 200.0)) - 125.0));
+                m_Scale = (-((valY * 250.0 * (1.0 / 200.0)) - 125.0));
                 double deltaScale;
 
                 // Same incremental factor as the drag: previous 100, typed 50, sends 0.5.
@@ -799,8 +785,8 @@ namespace Norvirex
                 SliderXDial.RenderTransform = new TranslateTransform(0, m_TransltX);
                 // Uses the clamped delta, so the model moves only as far as the knob did. With
                 // extent 120, 10 px upward moves +4.8.
-                deltax = (double)((double)temp / (double)m_SliderRange) * -deltaVertical;
-                ((MainWindow)Owner).ApplyMove((double)deltax, 0);
+                deltax = (temp / m_SliderRange) * -deltaVertical;
+                ((MainWindow)Owner).ApplyMove(deltax, 0);
                 if (m_dispatcherTimer.IsEnabled == false)
                 {
                     m_dispatcherTimer.Start();
@@ -829,8 +815,8 @@ namespace Norvirex
 
                 m_TransltY += deltaVertical;
                 SliderYDial.RenderTransform = new TranslateTransform(0, m_TransltY);
-                deltay = (double)((double)temp / (double)m_SliderRange) * -deltaVertical;
-                ((MainWindow)Owner).ApplyMove(0, (double)deltay);
+                deltay = (temp / m_SliderRange) * -deltaVertical;
+                ((MainWindow)Owner).ApplyMove(0, deltay);
                 if (m_dispatcherTimer.IsEnabled == false)
                 {
                     m_dispatcherTimer.Start();
