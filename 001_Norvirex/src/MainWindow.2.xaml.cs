@@ -25,8 +25,8 @@ namespace Norvirex
         private DLGOrientScale m_DLGOrientScale = new DLGOrientScale();
 
         // Others for rotate, move, size
-        float M_SQRT1_2 = (float)(0.707106781186547524400844362);
-        float M_SQRT2 = (float)(1.414213562373095048801688724);
+        float M_SQRT1_2 = 0.707106781186547524400844362f;
+        float M_SQRT2 = 1.414213562373095048801688724f;
 
         // OpenGL
         private String CubeFileName = "";
@@ -313,7 +313,7 @@ namespace Norvirex
 
                 // Fetched firmware versions replace the built-in defaults only when the lookup
                 // returns 0 and the text parses as a number; otherwise the defaults stay.
-                int result = GetWebClientFirwareVersions(Norvirex_Version_XML);
+                int result = GetWebClientFirmwareVersions(Norvirex_Version_XML);
                 if (result == 0)
                 {
                     double val;
@@ -389,9 +389,9 @@ namespace Norvirex
             // obtain the fileName from the filePath
             string BuildFileName = CubeFileName;
             BuildFileName = BuildFileName.Substring(BuildFileName.LastIndexOf("\\") + 1);
-            System.IO.FileInfo fInfo1 = new System.IO.FileInfo(CubeFileName);
+            System.IO.FileInfo fileInfo = new System.IO.FileInfo(CubeFileName);
             // get the file length
-            long length = fInfo1.Length;
+            long length = fileInfo.Length;
 
             // Set to Idle before the message box so later progress events are ignored.
             m_Progress = PROGRESS.Idle;
@@ -482,8 +482,8 @@ namespace Norvirex
         {
             m_Progress = PROGRESS.Idle;
             CloseProgressDlg();
-            DLGMessageBox dlg2 = new DLGMessageBox(MessageBoxButton.OK);
-            dlg2._ShowDialog(this, message, 13);
+            DLGMessageBox dlg = new DLGMessageBox(MessageBoxButton.OK);
+            dlg._ShowDialog(this, message, 13);
         }
 
         void cubeInterface_OnBuildFileSendProgressChange(byte percent)
@@ -494,8 +494,7 @@ namespace Norvirex
             {
                 string str = CubeFileName;
                 str = str.Substring(str.LastIndexOf("\\") + 1);
-                double progress = (double)(percent);
-                SetProgress(progress, "Sending File to Printer\r\"" + str + "\"");
+                SetProgress(percent, "Sending File to Printer\r\"" + str + "\"");
 
             }
         }

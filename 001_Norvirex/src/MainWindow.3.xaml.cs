@@ -27,9 +27,9 @@ namespace Norvirex
             // of 100 becomes 80. A 100 px drag up gives scale 1/1.2, so the width becomes about
             // 116.7.
             if (point.Y > m_SelectedPoint.Y)
-                scale = 1.0 + ((float)(point.Y - m_SelectedPoint.Y) / (float)my_cy);
+                scale = 1.0 + ((float)(point.Y - m_SelectedPoint.Y) / my_cy);
             else
-                scale = 1.0 / (1.0 + ((float)(m_SelectedPoint.Y - point.Y) / (float)my_cy));
+                scale = 1.0 / (1.0 + ((float)(m_SelectedPoint.Y - point.Y) / my_cy));
 
             double deltax = (scale - 1.0) * (ViewVol[1] - ViewVol[0]);
             double deltay = (scale - 1.0) * (ViewVol[3] - ViewVol[2]);
@@ -108,8 +108,8 @@ namespace Norvirex
 
                 // This projects the work volume centre to pixel coordinates. Y is mirrored because
                 // screen Y grows downward while eye Y grows upward.
-                V[0] = (int)((double)my_cx / 2.0 - (my_cx / (ViewVolume[1] - ViewVolume[0])) * ((ViewVolume[1] + ViewVolume[0]) / 2.0 - Wx));
-                V[1] = (int)((double)my_cy / 2.0 + (my_cy / (ViewVolume[3] - ViewVolume[2])) * ((ViewVolume[3] + ViewVolume[2]) / 2.0 - Wy));
+                V[0] = (int)(my_cx / 2.0 - (my_cx / (ViewVolume[1] - ViewVolume[0])) * ((ViewVolume[1] + ViewVolume[0]) / 2.0 - Wx));
+                V[1] = (int)(my_cy / 2.0 + (my_cy / (ViewVolume[3] - ViewVolume[2])) * ((ViewVolume[3] + ViewVolume[2]) / 2.0 - Wy));
 
                 v1[0] = m_RatioInX * (float)(m_SelectedPoint.X - V[0]);     // x component in eye coordinates
                 v1[1] = -m_RatioInY * (float)(m_SelectedPoint.Y - V[1]);    // y component in eye coordinates
@@ -374,7 +374,7 @@ namespace Norvirex
 
             // OpenGL window Y starts at the bottom, so the mouse Y is flipped. The pick region is
             // 5×5 pixels around the cursor.
-            gl.PickMatrix((double)point.X, (double)(viewport[3] - point.Y), 5.0, 5.0, viewport);
+            gl.PickMatrix(point.X, viewport[3] - point.Y, 5.0, 5.0, viewport);
             // The same ortho volume as the normal view is used, so picked parts match what is on
             // screen.
             gl.Ortho(ViewVolume[0], ViewVolume[1], ViewVolume[2], ViewVolume[3], ViewVolume[4], ViewVolume[5]);
@@ -571,7 +571,7 @@ namespace Norvirex
 
             // The clear colour set here takes effect at the next Clear, so a background change
             // appears one frame later.
-            gl.ClearColor((float)selectedBrush.Color.R / 255.0f, (float)selectedBrush.Color.G / 255.0f, (float)selectedBrush.Color.B / 255.0f, 0);
+            gl.ClearColor(selectedBrush.Color.R / 255.0f, selectedBrush.Color.G / 255.0f, selectedBrush.Color.B / 255.0f, 0);
 
             if (ActionMode == Action.TrackBall)
             {

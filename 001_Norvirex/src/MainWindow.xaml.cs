@@ -91,7 +91,7 @@ namespace Norvirex
         private bool abortPrint = false;
         private bool LicenseKeyEnabled;
 
-        #region Phase 1:  Display StLs
+        #region Display StLs
 
 
         /// <summary>
@@ -121,11 +121,8 @@ namespace Norvirex
 
         #endregion
 
-        #region Phase 2:  Determine if part fits into build volume
 
-        #endregion
-
-        #region Phase3:  Converge, generate support structures, create .cube file
+        #region Converge, generate support structures, create .cube file
 
         [DllImport("zslicent.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void zsliceAbortAPI(int foo);
@@ -362,9 +359,6 @@ namespace Norvirex
 
 
 
-        #region Phase 4:  Print .cube file
-
-        #endregion
 
 
 
@@ -428,15 +422,15 @@ namespace Norvirex
 				mem.Write(array, 0, 4);
 				offset += 4;
                 
-                byte[] myArray = mem.ToArray();
+                byte[] chunkBytes = mem.ToArray();
                 // The array is pinned so the address given to native code cannot move during the
                 // call. Pinning starts after ToArray, so the pinned array is the one whose address
                 // is passed.
-                gch = GCHandle.Alloc(myArray, GCHandleType.Pinned);
+                gch = GCHandle.Alloc(chunkBytes, GCHandleType.Pinned);
                 IntPtr pByteArray = gch.AddrOfPinnedObject();
 
-                SaveEncryptFile(model.ModelWorkName, pByteArray, myArray.Length, BlowFishCSharp.Blowfish.UnScrambleKey(keyString));
-                bw.Write(myArray, 0, myArray.Length);
+                SaveEncryptFile(model.ModelWorkName, pByteArray, chunkBytes.Length, BlowFishCSharp.Blowfish.UnScrambleKey(keyString));
+                bw.Write(chunkBytes, 0, chunkBytes.Length);
 
 				// Each pinned handle has to be freed after its call; if it is not, the array stays
 				// fixed in the heap.
@@ -445,8 +439,8 @@ namespace Norvirex
 
 
 				int numTrianglesLeft = model.m_NumberOfTriangles;
-				int tritodo = 0;
-				int g = 0;
+				int trianglesInBlock = 0;
+				int blockIndex = 0;
 				//BLOCK iteration
 				while ( numTrianglesLeft > 0 )
 				{
@@ -460,12 +454,12 @@ namespace Norvirex
 						// Splits the triangles into blocks of at most BUFFER_SIZE. 40000 triangles
 						// give blocks of 16384, 16384 and 7232. An empty model runs no block and
 						// writes only the header chunk.
-						tritodo = BUFFER_SIZE;
+						trianglesInBlock = BUFFER_SIZE;
 						numTrianglesLeft -= BUFFER_SIZE;
 					}
 					else
 					{
-						tritodo = numTrianglesLeft;
+						trianglesInBlock = numTrianglesLeft;
 						numTrianglesLeft = 0;
 					}
 
@@ -476,23 +470,23 @@ namespace Norvirex
 					// Offset restarts at zero for every chunk, because padding is worked out per
 					// chunk, not for the whole file.
 					offset = 0;
-					int i2 = 0;
+					int indexInBlock = 0;
 
 
-					for (i2 = 0; i2 < tritodo; ++i2)
+					for (indexInBlock = 0; indexInBlock < trianglesInBlock; ++indexInBlock)
 					{
-						// g counts finished blocks, so i2 + g*BUFFER_SIZE is the index in the
-						// whole list. With g = 1 and i2 = 5 this is triangle 16389.
-						Tri = new Triangle( model.m_Triangles[i2 + g*BUFFER_SIZE]);
+						// blockIndex counts finished blocks, so indexInBlock + blockIndex*BUFFER_SIZE is the index in the
+						// whole list. With blockIndex = 1 and indexInBlock = 5 this is triangle 16389.
+						Tri = new Triangle( model.m_Triangles[indexInBlock + blockIndex*BUFFER_SIZE]);
 
 						//---------------------------------
 						//transform vertices
 						//---------------------------------
 						for (int j = 0; j < 3; ++j)
 						{
-							tempInputVect3D[0] = (float)Tri.Vertices[j].x;
-							tempInputVect3D[1] = (float)Tri.Vertices[j].y;
-							tempInputVect3D[2] = (float)Tri.Vertices[j].z;
+							tempInputVect3D[0] = Tri.Vertices[j].x;
+							tempInputVect3D[1] = Tri.Vertices[j].y;
+							tempInputVect3D[2] = Tri.Vertices[j].z;
 
 							//transform
 							model.CurrentMatrix.GetTransformedVertex(tempInputVect3D, tempOutputVect3D);
@@ -542,7 +536,7 @@ namespace Norvirex
 
 						// Progress is a percentage from 0 up to (N-1)/N*100, because it uses the
 						// index of the triangle just written.
-						m_ProgressART = ((double)(i2 + g *BUFFER_SIZE)/ model.m_NumberOfTriangles) * 100.0;
+						m_ProgressART = ((double)(indexInBlock + blockIndex *BUFFER_SIZE)/ model.m_NumberOfTriangles) * 100.0;
 					}
 
 					// Pads each chunk with zero bytes up to a multiple of 8. A last block of 3
@@ -560,15 +554,15 @@ namespace Norvirex
 							++offset;
 						}
 					}
-                    myArray = mem.ToArray();
-                    gch = GCHandle.Alloc(myArray, GCHandleType.Pinned);
+                    chunkBytes = mem.ToArray();
+                    gch = GCHandle.Alloc(chunkBytes, GCHandleType.Pinned);
                     pByteArray = gch.AddrOfPinnedObject();
-                    SaveEncryptFile(model.ModelWorkName, pByteArray , myArray.Length, BlowFishCSharp.Blowfish.UnScrambleKey(keyString));
-                    bw.Write(myArray, 0, myArray.Length);
+                    SaveEncryptFile(model.ModelWorkName, pByteArray , chunkBytes.Length, BlowFishCSharp.Blowfish.UnScrambleKey(keyString));
+                    bw.Write(chunkBytes, 0, chunkBytes.Length);
                     gch.Free();
 
 
-					++g;
+					++blockIndex;
 				}
 			}
 				catch (Exception e)
@@ -606,7 +600,7 @@ namespace Norvirex
         /// unchanged. If an element repeats, the last value wins. Fields read before a failure keep
         /// their new values.
         /// </summary>
-        private int GetWebClientFirwareVersions(string url)
+        private int GetWebClientFirmwareVersions(string url)
         {
             string xmlMessage = "";
             int error = 0;
