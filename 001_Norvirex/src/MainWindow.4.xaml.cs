@@ -8,8 +8,6 @@ namespace Norvirex {
     /// </summary>
     public partial class MainWindow : Window
     {
-        #region Other Variables
-        #endregion // Other Variables
         #region STL functions
 
         /// <summary>
@@ -17,12 +15,10 @@ namespace Norvirex {
         /// and buttons. Otherwise it hands the model to CompleteReadSTL.
         /// </summary>
         private void ReadSTL(string filename) {
-            string ReadSTLMsg = "";
-
             float [] color = new float[3];
-            color[0] = (float)m_Config.global.m_ModelColor.red / 255f;
-            color[1] = (float)m_Config.global.m_ModelColor.green / 255f;
-            color[2] = (float)m_Config.global.m_ModelColor.blue / 255f;
+            color[0] = m_Config.global.m_ModelColor.red / 255f;
+            color[1] = m_Config.global.m_ModelColor.green / 255f;
+            color[2] = m_Config.global.m_ModelColor.blue / 255f;
 
             // Model numbers start at 1 and count both NumbersList and ModelList. For example 2
             // numbers and 3 models give model 6.
@@ -38,8 +34,8 @@ namespace Norvirex {
             model.ModelNameOnly = m_CurrentModelName;
 
             string readSTLerror = model.ReadSTL(model.ModelName);
-            if (readSTLerror != "OK") { ReadSTLMsg = "Failed reading model:\r\"" + m_CurrentModelName +
-                        "\"\r" + "Error: " + readSTLerror; DisplayMessageBox(ReadSTLMsg); ClearProgress(); CloseProgressDlg(); EnblAllButtons(); return; }
+            if (readSTLerror != "OK") { DisplayMessageBox("Failed reading model:\r\"" + m_CurrentModelName +
+                        "\"\r" + "Error: " + readSTLerror); ClearProgress(); CloseProgressDlg(); EnblAllButtons(); return; }
             
             CompleteReadSTL(model, true);
             // Blocks until CompleteReadSTL sets the event on the UI thread, so the caller sees the
@@ -156,7 +152,7 @@ namespace Norvirex {
                 // Rotation is built into the triangles about the extents center. The angles are
                 // then zeroed so the next update does not turn the model again.
                 if ((model.RotateX != 0f) || (model.RotateY != 0f) || (model.RotateZ != 0f)) {
-                    model.RotateAboutExtentsCenter((double)model.RotateX, (double)model.RotateY, (double)model.RotateZ, 1, 1, 1);
+                    model.RotateAboutExtentsCenter(model.RotateX, model.RotateY, model.RotateZ, 1, 1, 1);
                     UpdateModelTriangles(model);
                     model.RotateX = 0f;
                     model.RotateY = 0f;
@@ -166,7 +162,7 @@ namespace Norvirex {
                 // In MM mode the auto-place spacings are multiplied by 25.4, so 0.25 becomes 6.35.
                 // In inch mode they are used unchanged.
                 float unitscale = 1;
-                if (m_Config.global.DefaultUnits == Units.MM) unitscale = 25.4f;
+                if (m_Config.global.DefaultUnits == Units.MM) unitscale = platform.IN_MM;
                
                 autoPartPlacement(m_Config.CurrentPrintMode.CUBE_AUTO_PLACE_XSPACING * unitscale,
                     m_Config.CurrentPrintMode.CUBE_AUTO_PLACE_YSPACING * unitscale);
@@ -359,7 +355,6 @@ namespace Norvirex {
         }
 
         private void WriteSTL() {
-            string FormatSTLMsg = "";
             foreach (Model model in platform.ModelList) {
                 if (model.ModelType == MODEL_TYPE.STL) {
                     HideProgressDlg();
@@ -398,8 +393,8 @@ namespace Norvirex {
                         }
                         else if ((model.CreationFile == false) && (model.GetDRMCount() == 0)) {
                             result = model.WriteSTL(m_UICallback_STLFileName);
-                            if (result != "OK") { FormatSTLMsg = "Failed saving model:\r\"" + m_CurrentModelName +
-                                                                    "\"\rError: " + result; DisplayMessageBox(FormatSTLMsg); }
+                            if (result != "OK") { DisplayMessageBox("Failed saving model:\r\"" + m_CurrentModelName +
+                                                                    "\"\rError: " + result); }
                         }
                         else {
                             DisplayMessageBox("DRM protection, stl file cannot be saved");
@@ -639,18 +634,18 @@ namespace Norvirex {
             // holds the PLA name first and then the ABS name.
             if (gotAbsFileDirectory || gotPlaFileDirectory) {
                 // Logic to check model dimensions against platform dimensions.
-                int printOk = 0;
+                int printFailed = 0;
 
 
                 // Only STL models are checked, and the check stops at the first model that fails.
                 foreach (Model model in platform.ModelList) {
                     if (model.ModelType == MODEL_TYPE.STL) {
-                        printOk = RangeCheckModeltoPlatform(model);
-                        if (printOk != 0) break;
+                        printFailed = RangeCheckModeltoPlatform(model);
+                        if (printFailed != 0) break;
                     }
                 }
                 CloseProgressDlg();
-                if (printOk == 0) {
+                if (printFailed == 0) {
                     // Show the progress bar
                     m_DLGProgress = new DLGProgress();
                     m_DLGProgress.Owner = this;

@@ -94,13 +94,13 @@ namespace Norvirex {
 
                 int supportError = 0;
                 CubeFileName = cubeFilename;
-                bool result = true;
-                bool result1 = true;
+                bool ctl2odfResult = true;
+                bool generateDefaultsResult = true;
 
                 //--------------------------------------
                 // Create the support structures
                 m_Progress = PROGRESS.SupportGeneration;
-                result = result1 = false;
+                ctl2odfResult = generateDefaultsResult = false;
                 foreach (Model model in platform.ModelList)
                 {
                     // If this is an STL file, we need to rewrite out the scaled version.
@@ -154,13 +154,13 @@ namespace Norvirex {
                         // Order matters: _GenerateDefaults reads model.ODFFileName, which this
                         // ctl2odf step produces from the CTL file. In UpdateProgress each stage
                         // counts for half of the support-generation bar.
-                        result = _ctl2odf(model);
+                        ctl2odfResult = _ctl2odf(model);
 
-                        if (result == true)
+                        if (ctl2odfResult == true)
                         {
-                            result1 = _GenerateDefaults(model);
+                            generateDefaultsResult = _GenerateDefaults(model);
 
-                            if (result1 == true)
+                            if (generateDefaultsResult == true)
                             {
                                 // build the filename for this supports file and initialize the material name
                                 String sName = model.ModelWorkName;
@@ -277,7 +277,7 @@ namespace Norvirex {
                                 aModel.CreateRaft = m_Config.global.CreateRaft;
                             aModel.MultipleBorders = m_Config.CurrentPrintMode.MultipleBoundaries;
                             aModel.MultipleBorderOffset = (float)m_Config.CurrentPrintMode.MultipleBoundersOffset;
-                            aModel.LineWidthCompensation = (float)m_Config.CurrentPrintMode.LineWidthCompensation;
+                            aModel.LineWidthCompensation = m_Config.CurrentPrintMode.LineWidthCompensation;
                             aModel.RandomizeBoundaries = m_Config.CurrentPrintMode.RandomizePolylists;
                             aModel.NumberOfSkins = m_Config.CurrentPrintMode.NumberOfSkins;
                             aModel.NewComp = m_Config.global.NewComp;
@@ -288,8 +288,7 @@ namespace Norvirex {
                         aModel.sliFileName = "";
                         aModel.crgFileName = "";
                         aModel.CreateSliceParamsFile(aModel.ModelWorkName, aModel.ModelType);
-                        String strcrgFilename = aModel.crgFileName.ToString();
-                        zsliceAPI(strcrgFilename);
+                        zsliceAPI(aModel.crgFileName.ToString());
 
                         // Monitor the zslice progress
                         // Calculate percent complete based on the number of layers we expect to see & total this model has
@@ -305,7 +304,7 @@ namespace Norvirex {
                         TotalLayersToBeProcessed = getTotalLayersAPI();
                         while (getCurrentLayerAPI() < TotalLayersToBeProcessed - 1)
                         {
-                            percentComplete = (float)getCurrentLayerAPI() / (float)TotalLayersToBeProcessed * 100.0f;
+                            percentComplete = (float)getCurrentLayerAPI() / TotalLayersToBeProcessed * 100.0f;
                             SetProgress(percentComplete, "Preparing\r\"" + m_CurrentModelName + "\"");
                             System.Threading.Thread.Sleep(1000);
                         }
@@ -391,7 +390,7 @@ namespace Norvirex {
                     SetProgress(0.0, "Creating Cube Print File\r\"" + modelStr + "\"");
                     // Units for the whole build file come from the first model, so ModelList must
                     // not be empty here.
-                    Model m = (Model)platform.ModelList[0];
+                    Model firstModel = (Model)platform.ModelList[0];
                     int materialabs = 0;
                     if (m_Config.global.Material == MATERIAL.ABS)
                         materialabs = 1;
@@ -403,7 +402,7 @@ namespace Norvirex {
                     int model = 2;
                     if (m_Config.global.Model == MODEL.CUBE)
                         model = 1;
-                    CreateCubeFile(CubeFileName, m_Config.global.BuildExtentX, m_Config.global.BuildExtentY, (int)m.ModelUnits,
+                    CreateCubeFile(CubeFileName, m_Config.global.BuildExtentX, m_Config.global.BuildExtentY, (int)firstModel.ModelUnits,
                         LicenseKeyEnabled, materialabs, model);
 
                     SetProgress(100.0, "Creating Cube Print File\r\"" + modelStr + "\"");
@@ -457,15 +456,15 @@ namespace Norvirex {
             // result, and then it is empty.
             String message = "";
             {
-                int iTemp = 0;
+                int resultCount = 0;
                 foreach (String printResult in printResults)
                 {
-                    if (iTemp > 0)
+                    if (resultCount > 0)
                     {
                         message += "\n";
                     }
                     message += printResult;
-                    iTemp++;
+                    resultCount++;
                 }
                 DisplayMessageBox(message);
             }
@@ -549,65 +548,65 @@ namespace Norvirex {
             {
                 return;
             }
-            double p = 0.0;
+            double progress = 0.0;
             // Support Generation is split into 2 progress segments
             if (m_Progress == PROGRESS.SupportGeneration)
             {
                 // Two equal halves, for example ctl2odf at 100 and GenerateDefaults at 40 give
                 // 100*0.5 + 40*0.5 = 70.
-                p = GetCtl2odfProgress() * 0.5 + GetGenDefaultsProgress() * 0.5;
-                SetProgress(p, "Generating Supports\r\"" + m_CurrentModelName + "\"");
+                progress = GetCtl2odfProgress() * 0.5 + GetGenDefaultsProgress() * 0.5;
+                SetProgress(progress, "Generating Supports\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.Verify)
             {
-                p = GetVerifyProgress();
+                progress = GetVerifyProgress();
 
                 String name = m_CurrentModelName;
                 name = name.Substring(name.LastIndexOf("\\") + 1);
-                SetProgress(p, "Fix\r\"" + name + "\"");
+                SetProgress(progress, "Fix\r\"" + name + "\"");
             }
             else if (m_Progress == PROGRESS.ReadCube)
             {
-                p = GetCubeProgress();
-                SetProgress(p, "Reading Cube File\r\"" + m_CurrentModelName + "\"");
+                progress = GetCubeProgress();
+                SetProgress(progress, "Reading Cube File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.ReadCreation)
             {
                 // While there is no current model the bar shows 0 rather than a stale value.
                 if (m_CurrentModel != null)
-                    p = m_CurrentModel.Progress;
+                    progress = m_CurrentModel.Progress;
                 else
-                    p = 0.0;
-                SetProgress(p, "Reading Creation File\r\"" + m_CurrentModelName + "\"");
+                    progress = 0.0;
+                SetProgress(progress, "Reading Creation File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.WriteCreation)
             {
                 if (m_CurrentModel != null)
-                    p = m_ProgressART;
+                    progress = m_ProgressART;
                 else
-                    p = 0.0;
-                SetProgress(p, "Saving Creation File\r\"" + m_CurrentModelName + "\"");
+                    progress = 0.0;
+                SetProgress(progress, "Saving Creation File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.WriteSTL)
             {
                 if (m_CurrentModel != null)
-                    p = m_CurrentModel.Progress;
+                    progress = m_CurrentModel.Progress;
                 else
-                    p = 0.0;
-                SetProgress(p, "Writing File\r\"" + m_CurrentModelName + "\"");
+                    progress = 0.0;
+                SetProgress(progress, "Writing File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.ReadSTL)
             {
                 if (m_CurrentModel != null)
-                    p = m_CurrentModel.Progress;
+                    progress = m_CurrentModel.Progress;
                 else
-                    p = 0.0;
-                SetProgress(p, "Reading File\r\"" + m_CurrentModelName + "\"");
+                    progress = 0.0;
+                SetProgress(progress, "Reading File\r\"" + m_CurrentModelName + "\"");
             }
             else if (m_Progress == PROGRESS.LinkCube)
             {
                 // Fake progress based on expected cube link time
-                m_CubeLinkProgress += 250.0 / cubeInterface.MaxLinkTime * 100.0;
+                m_CubeLinkProgress += m_TimerInterval / cubeInterface.MaxLinkTime * 100.0;
                 // Progress is time-based, not measured. Each tick adds 250 / MaxLinkTime * 100.
                 // With MaxLinkTime 10000 that is 2.5 per tick, or 40 ticks to reach 100, and the
                 // value is not capped.
@@ -621,7 +620,7 @@ namespace Norvirex {
         /// </summary>
         private void SetProgress(double Value, String Task)
         {
-            // No. 9 see http://msdn.microsoft.com/en-us/library/system.windows.threading.dispatcher.checkaccess(v=vs.90).aspx
+            // see http://msdn.microsoft.com/en-us/library/system.windows.threading.dispatcher.checkaccess(v=vs.90).aspx
             // Instead of using CheckAccess, you can use VerifyAccess. Your code does not 
             // need to determine whether a call is required (because you know that a call is 
             // required because of the execution context) and VerifyAccess provides a void 
@@ -647,7 +646,7 @@ namespace Norvirex {
             }
 
         }
-        //No.9 Use void instead of Public bool because no return value is being obtained
+        //Use void instead of Public bool because no return value is being obtained
         private void CloseProgressDlg()
         {
             // Marshals to the UI thread like SetProgress. Nulling m_DLGProgress makes later

@@ -47,7 +47,7 @@ namespace Norvirex
                 {
                     // The spacing values are multiplied by 25.4, the number of millimetres per
                     // inch, when the units are MM. For example, 0.5 becomes 12.7.
-                    unitFactor = 25.4f;
+                    unitFactor = platform.IN_MM;
                 }
 
                 autoPartPlacement(m_Config.CurrentPrintMode.CUBE_AUTO_PLACE_XSPACING * unitFactor,
