@@ -368,7 +368,7 @@ namespace Norvirex
                     }
                     else
                     {
-                        m.AbsoluteTranslate((double)(i - 1) * 25.4 + 15.34, 0.0, 0.0);
+                        m.AbsoluteTranslate((i - 1) * 25.4 + 15.34, 0.0, 0.0);
                     }
                     UpdateModelTriangles(m);
                     CreateDisplayList(m);
@@ -422,7 +422,7 @@ namespace Norvirex
                     }
                     else
                     {
-                        m.AbsoluteTranslate((double)(i - 1) * 25.4 + 15.34, 0.0, 0.0);
+                        m.AbsoluteTranslate((i - 1) * 25.4 + 15.34, 0.0, 0.0);
                     }                    
                     UpdateModelTriangles(m);
                 }
@@ -458,7 +458,7 @@ namespace Norvirex
             BootLoader.ProgramVerify();            
             while ((progress = BootLoader.GetProgress()) < 4)
             {
-                SetProgress((double)(progress / 4.0) * 100, "Updating Firmware");
+                SetProgress((progress / 4.0) * 100, "Updating Firmware");
                 Thread.Sleep(500);
             }
 			CloseProgressDlg();
@@ -496,12 +496,12 @@ namespace Norvirex
 
         public void LoadModels()
         {             
-            foreach (string i in LoadMultipleModels)
+            foreach (string fileName in LoadMultipleModels)
             {   //this involves because several model names can be selected, I want to load a cube first to establish the initial starting position.
                 //then any other models can then be added relative to the cube
 
                 //extract extension from filename
-                string extension = Path.GetExtension(i);
+                string extension = Path.GetExtension(fileName);
 
                 //load cube file format
                 if (String.Compare(extension, ".cube", true) == 0 && CubeLoaded == false && platform.ModelList.Count == 0)
@@ -510,7 +510,7 @@ namespace Norvirex
                     m_Progress = PROGRESS.ReadCube;
                     InitializeProgressBar();
                     _autoResetEvent.WaitOne();
-                    LoadCubeFile(i);
+                    LoadCubeFile(fileName);
                 }
                 //load creation file format
                 else if (String.Compare(extension, ".creation", true) == 0 && CubeLoaded == false)
@@ -519,14 +519,14 @@ namespace Norvirex
                     m_Progress = PROGRESS.ReadCreation;
                     InitializeProgressBar();                    
                     _autoResetEvent.WaitOne();
-                    ReadCreation(i);
+                    ReadCreation(fileName);
                 }
                 else if (String.Compare(extension, ".stl", true) == 0 && CubeLoaded == false)
                 {
                     bool same = false;
                     foreach (Model m in platform.ModelList)
                     {
-                        if (i == m.ModelName)
+                        if (fileName == m.ModelName)
                         {
                             same = true;
                             break;  //already exists;
@@ -538,17 +538,17 @@ namespace Norvirex
                         m_Progress = PROGRESS.ReadSTL;
                         InitializeProgressBar();
                         _autoResetEvent.WaitOne();
-                        ReadSTL(i);
+                        ReadSTL(fileName);
                     }
                     else
                     {
-                        string justNameOfFile = Path.GetFileNameWithoutExtension(i);
+                        string justNameOfFile = Path.GetFileNameWithoutExtension(fileName);
                         DisplayMessageBox(justNameOfFile + "\r is already loaded");
                     }
                 }
                 else //other than these extensions - probably unknown
                 {   //DON'T LOAD a stl file if the state is wrong                        
-                  string justNameOfFile = Path.GetFileNameWithoutExtension(i);
+                  string justNameOfFile = Path.GetFileNameWithoutExtension(fileName);
                     DisplayMessageBox("Unload all models\r Before loading:" + justNameOfFile);
                 }
                 
@@ -568,8 +568,8 @@ namespace Norvirex
                     msgInfo = "Cube Model is set to\r \"2nd Gen Cube\" on settings window.\rUpdate 2nd Gen Cube Firmware?";
                 }
                 
-                bool b;
-                int r;
+                bool bootLoaderDetected;
+                int hexFileResult;
                 DLGMessageBox msg = new DLGMessageBox();
                 MessageBoxResult result = msg._ShowDialog(this, msgInfo);
 
@@ -586,34 +586,32 @@ namespace Norvirex
                     }
                     catch (Exception e)
                     {
-                        string errtxt = e.Message;
-
-                        DisplayMessageBox("Firmware download error:\rCheck Internet Connection.\r" + errtxt);
+                        DisplayMessageBox("Firmware download error:\rCheck Internet Connection.\r" + e.Message);
                         file = "";
                         tempFile = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                     }
                     BootLoader.InitUpdate();
                     CloseProgressDlg();
                     m_DLGProgress = new DLGProgress(true);
-                    m_DLGProgress.Owner = (Window)this;
+                    m_DLGProgress.Owner = this;
                     m_DLGProgress.Show();
                     
 
                     SetProgress(0.0, "Updating Firmware");
-                    b = BootLoader.DetectBootloader();
-                    if (b == true)
+                    bootLoaderDetected = BootLoader.DetectBootloader();
+                    if (bootLoaderDetected == true)
                     {                        
-                        r = BootLoader.OpenHexFile(Path.GetDirectoryName(tempFile), Path.GetFileName(tempFile));
-                        if (r == 0)
+                        hexFileResult = BootLoader.OpenHexFile(Path.GetDirectoryName(tempFile), Path.GetFileName(tempFile));
+                        if (hexFileResult == 0)
                         {
                             m_BackgrndThread.Launch(new DELEGATE_VoidVoid(RunBootLoader), "RunBootLoader");
                         }
-                        else if (r == 1)
+                        else if (hexFileResult == 1)
                         {                            
                             CloseProgressDlg();
                             DisplayMessageBox("Firmware updated error:\rError reading firmware file");
                         }
-                        else if (r == 2)
+                        else if (hexFileResult == 2)
                         {                            
                             CloseProgressDlg();
                         }
@@ -639,9 +637,9 @@ namespace Norvirex
            if(e.Data is System.Windows.DataObject)
                 if (((DataObject)e.Data).ContainsFileDropList())
                 {
-                    foreach (string i in ((DataObject)e.Data).GetFileDropList())
+                    foreach (string fileName in ((DataObject)e.Data).GetFileDropList())
                     {
-                        LoadMultipleModels.Add(i);
+                        LoadMultipleModels.Add(fileName);
                     }
 
                     //we must now load all models on our models list in order

@@ -141,11 +141,11 @@ namespace Norvirex
             float X = 0;
             float Y = 0;
             float Z = 0;
-            int Data = 0;
+            int code = 0;
 			int Look = 0;
             float f = 1;
             bool bMoveTo;
-            int  newVal;
+            int  lastCode;
 
             // When this runs off the UI thread, it is queued to the dispatcher so all GL calls
             // happen there; the buffer array goes along with the call.
@@ -174,7 +174,7 @@ namespace Norvirex
 
                 bMoveTo = false;
 
-                newVal = -1;
+                lastCode = -1;
 
                 // The pen starts at the origin, so if the first drawn vertex is not a move, its
                 // line starts at 0,0,0.
@@ -189,29 +189,29 @@ namespace Norvirex
                     Z = BitConverter.ToSingle(byteBuffer, (Look + 2) * 4);
                     // Each vertex takes 16 bytes as four floats: X, Y, Z and a code, so vertex i
                     // starts at byte 16 * i, and Look advances by 4 floats per vertex.
-                    Data = (int)BitConverter.ToSingle(byteBuffer, (Look + 3) * 4);
+                    code = (int)BitConverter.ToSingle(byteBuffer, (Look + 3) * 4);
 
                     // Codes above 127 carry a move flag in the 128 bit; for example, 131 becomes a
                     // move to the next point with code 3.
-                    if (Data > 127)
+                    if (code > 127)
                     {
                         bMoveTo = true;
-                        Data = Data - 128;
+                        code = code - 128;
                     }
 
                     Look = Look + 4;
 
                     // Code 2 is skipped entirely: nothing is drawn and the current position stays
                     // where it was.
-                    if (Data != 2)
+                    if (code != 2)
                     {
                         // The colour is set only when the code changes between drawn vertices,
                         // which saves state changes on long runs of one code.
-                        if (newVal != Data)
+                        if (lastCode != code)
                         { 
-                            SetVectorColor(Data);
+                            SetVectorColor(code);
                         }
-						newVal = Data;
+						lastCode = code;
 
                         if (bMoveTo)
                         {

@@ -10,7 +10,7 @@ namespace Norvirex {
             Byte[] tempArray = null;
             System.IO.MemoryStream xmlStream = new System.IO.MemoryStream();
             System.IO.MemoryStream stlsStream = new System.IO.MemoryStream();
-            byte[] headerCount = new byte[4];
+            byte[] countBytes = new byte[4];
             System.Collections.ArrayList keyvals = new System.Collections.ArrayList();
             System.Collections.ArrayList newModels = new System.Collections.ArrayList();
             m_CurrentModelName = System.IO.Path.GetFileNameWithoutExtension(filename);
@@ -29,8 +29,8 @@ namespace Norvirex {
 
                 stlsStream.Write(tempArray, 0, length);
                 stlsStream.Seek(0, System.IO.SeekOrigin.Begin);
-                stlsStream.Read(headerCount, 0, 4);
-                int headercount = BitConverter.ToInt32(headerCount, 0);
+                stlsStream.Read(countBytes, 0, 4);
+                int headercount = BitConverter.ToInt32(countBytes, 0);
                 // A negative count, or one longer than the bytes after the prefix, rejects the
                 // file. For example, a 1000-byte file allows at most 996 bytes of XML.
                 if (headercount < 0 || headercount > length - 4)
@@ -59,7 +59,7 @@ namespace Norvirex {
                 int boundaries = 1;
                 float offset = 0.4f;
                 float compensation = 0;
-                bool overide = false;
+                bool overrideParams = false;
                 bool randomize = false;
                 bool retraction = false;
                 bool raft = true;
@@ -244,7 +244,7 @@ namespace Norvirex {
                             if (newModel == true)
                             {
                                 a = xmlreader.ReadString();
-                                overide = System.Convert.ToBoolean(a);
+                                overrideParams = System.Convert.ToBoolean(a);
                             }
                         }
 
@@ -478,7 +478,7 @@ namespace Norvirex {
                                 m_CurrentModelName = System.IO.Path.GetFileName(xml_name);
                                 tempmodel.ModelNameOnly = m_CurrentModelName;
                                 tempmodel.ModelUnits = xml_units;
-                                tempmodel.OverrideConfigurationParams = overide;
+                                tempmodel.OverrideConfigurationParams = overrideParams;
                                 tempmodel.MultipleBorders = boundaries;
                                 tempmodel.LineWidthCompensation = compensation;
                                 tempmodel.MultipleBorderOffset = offset;
@@ -593,8 +593,8 @@ namespace Norvirex {
                             // Step over a skipped model's body: 80-byte header, triangle count,
                             // 50 bytes per triangle.
                             stlsStream.Seek(80, System.IO.SeekOrigin.Current);
-                            stlsStream.Read(headerCount, 0, 4);
-                            stlsStream.Seek(BitConverter.ToUInt32(headerCount, 0) * 50L, System.IO.SeekOrigin.Current);
+                            stlsStream.Read(countBytes, 0, 4);
+                            stlsStream.Seek(BitConverter.ToUInt32(countBytes, 0) * 50L, System.IO.SeekOrigin.Current);
                             continue;
                         }
                         // After a successful read, ReadSTL blocks on _autoResetEvent, so it
@@ -632,7 +632,7 @@ namespace Norvirex {
             Triangle T;
             System.IO.BinaryWriter sw = null;
             float[] tempvertices = new float[3];
-            float[] unrotatedvertices = new float[3];
+            float[] transformedvertices = new float[3];
             int err = 0;
             int totalSize = 0;
 
@@ -662,10 +662,10 @@ namespace Norvirex {
                             // Coordinates are saved after the model's current matrix is
                             // applied, so the file holds the placed geometry. This is why
                             // xmlwriter_creation writes identity transforms.
-                            model.CurrentMatrix.GetTransformedVertex(tempvertices, unrotatedvertices);
-                            T.Vertices[i].x = unrotatedvertices[0];
-                            T.Vertices[i].y = unrotatedvertices[1];
-                            T.Vertices[i].z = unrotatedvertices[2];
+                            model.CurrentMatrix.GetTransformedVertex(tempvertices, transformedvertices);
+                            T.Vertices[i].x = transformedvertices[0];
+                            T.Vertices[i].y = transformedvertices[1];
+                            T.Vertices[i].z = transformedvertices[2];
                         }
                         // The normal is recomputed from the transformed vertices.
                         T.normal = T.find_normal();
@@ -720,17 +720,17 @@ namespace Norvirex {
                         totalSize++;
                     }
                 }
-                Byte[] xx = stlsStream.ToArray();
+                Byte[] fileBytes = stlsStream.ToArray();
                 stlsStream.Close();
                 // totalSize counts every byte written to the stream, so it equals the array length
                 // here.
-                BlowfishEncrypt.Encipher(xx, totalSize);
+                BlowfishEncrypt.Encipher(fileBytes, totalSize);
                 try
                 {
                     // FileMode.Create replaces any existing file of that name.
                     using (sw = new System.IO.BinaryWriter(System.IO.File.Open(filename, System.IO.FileMode.Create)))
                     {
-                        sw.Write(xx, 0, totalSize);
+                        sw.Write(fileBytes, 0, totalSize);
                         sw.Close();
                     }
                     // The models count as saved only once the file is written.
@@ -765,8 +765,7 @@ namespace Norvirex {
             // declaration.
             settings.Encoding = System.Text.Encoding.ASCII;
             System.IO.MemoryStream s = new System.IO.MemoryStream();
-            System.Xml.XmlWriter xmlwriter = System.Xml.XmlWriter.Create(s, settings);
-            System.Xml.XmlWriter writer = xmlwriter;
+            System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(s, settings);
             string fv = FirmwareVersion;
    
             // The firmware string depends on the selected machine model.
@@ -973,9 +972,8 @@ namespace Norvirex {
         /// </summary>
         private string WorkFileName(string filename)
         {
-            string tempString = "";
-            int m_index = filename.LastIndexOf(".");
-            tempString = filename.Substring(0, m_index);
+            int dotIndex = filename.LastIndexOf(".");
+            string tempString = filename.Substring(0, dotIndex);
             tempString += "_norvirex.stl";
             return tempString;
         }
@@ -987,14 +985,12 @@ namespace Norvirex {
         /// </summary>
         private bool ReadSTL(ref System.IO.MemoryStream stlsStream, Model model, Units units)
         {
-            string temp = "";
             string status = model.ReadBinarySTL(ref stlsStream);
             // ReadBinarySTL returns "OK" or an error text that is shown to the user. The failure
             // path returns without waiting on the event.
             if (status != "OK")
             {
-                temp = "Failed reading model:\r\""+m_CurrentModelName + "\"\rError: " + status;
-                DisplayMessageBox(temp);
+                DisplayMessageBox("Failed reading model:\r\""+m_CurrentModelName + "\"\rError: " + status);
                 ClearProgress();
                 CloseProgressDlg();
                 EnblAllButtons();

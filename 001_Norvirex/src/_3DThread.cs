@@ -93,8 +93,7 @@ namespace Norvirex
             StrArrayMethodInfo Info;
             Info.Method = new DELEGATE_VoidStringArray(AppMethod);
             Info.Param = val;
-            XCD Res = CheckBusy();
-            if (Res != XCD.XOK) return XCD.XOK; //do not return the error is handled
+            if (CheckBusy() != XCD.XOK) return XCD.XOK; //do not return the error is handled
             // The name is replaced only after the busy check, so a refused launch leaves the
             // running task's name in place.
             m_Name = Name;
@@ -114,8 +113,7 @@ namespace Norvirex
             StrMethodInfo Info;
             Info.Method = new DELEGATE_VoidString(AppMethod);
             Info.Param = val;
-            XCD Res = CheckBusy();
-            if (Res != XCD.XOK) return XCD.XOK; //do not return the error is handled
+            if (CheckBusy() != XCD.XOK) return XCD.XOK; //do not return the error is handled
             m_Name = Name;
             m_Busy = true;
             m_Error = XCD.XOK;
@@ -154,8 +152,7 @@ namespace Norvirex
             StrStrMethodInfo Info;
             Info.Method = new DELEGATE_StringString(AppMethod);
             Info.Param = val;
-            XCD Res=CheckBusy();
-            if (Res != XCD.XOK) return XCD.XOK; //do not return the error is handled               
+            if (CheckBusy() != XCD.XOK) return XCD.XOK; //do not return the error is handled               
             m_Name = Name;
             m_Busy = true;
             // The previous result is cleared before the start, so strError stays empty until the
@@ -181,8 +178,7 @@ namespace Norvirex
         {
             VoidMethodInfo Info;
             Info.Method = new DELEGATE_VoidVoid(AppMethod);
-            XCD Res = CheckBusy();
-            if (Res != XCD.XOK) return XCD.XOK; //do not return the error is handled
+            if (CheckBusy() != XCD.XOK) return XCD.XOK; //do not return the error is handled
             m_Name = Name;
             m_Busy = true;
             m_Error = XCD.XOK;
